@@ -1,0 +1,66 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using CalHydraConnect.Services;
+using Talrovel.Labeling.Data;
+using Talrovel.Labeling.Data.Persistence;
+using Talrovel.Labeling.Data.Types;
+
+namespace CalHydraConnect
+{
+    public static class CcParameterMapping
+    {
+        public static string ParameterMappingsFolder = "ParameterMappings";
+
+        /// <summary>
+        /// Lookup order: project folder, then default templates copied into it, then the user
+        /// folder, then the folder beside the assembly; the first non-empty result wins and may
+        /// still be empty.
+        /// </summary>
+        public static ParameterMappingConfiguration LoadParameterMappingDataFromDirectory(string revitProjectDir)
+        {
+            var defaultDirectory = Path.Combine(Path.GetDirectoryName(typeof(CcLabeling).Assembly.Location) ?? string.Empty, ParameterMappingsFolder);
+            var userDirectory = LicenseService.GetUserConfigurationDirectory();
+
+            var mappings = ParameterMappingPersistence.LoadParameterMappingsFromDirectory<ParameterMappingSetting>(revitProjectDir);
+            if (!mappings.Any())
+            {
+                // File.Copy throws if a target file already exists, so this only runs when the
+                // project folder yielded no mappings.
+                CopyDefaultParameterMapping(revitProjectDir);
+                mappings = ParameterMappingPersistence.LoadParameterMappingsFromDirectory<ParameterMappingSetting>(revitProjectDir);
+            }
+
+            // The user and default folders are only tried when the project folder is still empty
+            // after copying.
+            if (!mappings.Any() && !string.IsNullOrEmpty(userDirectory))
+            {
+                mappings = ParameterMappingPersistence.LoadParameterMappingsFromDirectory<ParameterMappingSetting>(userDirectory);
+                if (!mappings.Any() && !string.IsNullOrEmpty(defaultDirectory))
+                {
+                    mappings = ParameterMappingPersistence.LoadParameterMappingsFromDirectory<ParameterMappingSetting>(defaultDirectory);
+                }
+            }
+
+            return new ParameterMappingConfiguration(mappings);
+        }
+
+        public static void CopyDefaultParameterMapping(string revitProjectDir)
+        {
+            // Copies every *.paramMapping file from "ParameterTemplates" next to the assembly into
+            // the project folder.
+            var templateDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "ParameterTemplates");
+            foreach (var sourceFile in Directory.EnumerateFiles(templateDirectory, "*.paramMapping"))
+            {
+                var fileName = Path.GetFileName(sourceFile);
+                var targetFile = Path.Combine(revitProjectDir, fileName);
+                File.Copy(sourceFile, targetFile);
+            }
+        }
+
+        public static void SaveParameterMappingDataToDirectory(ParameterMappingConfiguration parameterMappingConfiguration, string projectDirectory)
+        {
+            ParameterMappingPersistence.SaveParameterMappingsToDirectory(projectDirectory, parameterMappingConfiguration.Templates);
+        }
+    }
+}

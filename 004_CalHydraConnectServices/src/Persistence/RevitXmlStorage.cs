@@ -1,0 +1,44 @@
+namespace CalHydraConnect.Services.Persistence
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.DB.ExtensibleStorage;
+
+    internal static class RevitXmlStorage
+    {
+        /// <summary>
+        /// Returns the first DataStorage carrying a valid entity of this schema, or null. If there
+        /// are several, only the first one found is used.
+        /// </summary>
+        public static DataStorage Get(Document doc)
+        {
+            Schema schema = RevitXmlSchema.GetSchema();
+
+            DataStorage dataStorage = new FilteredElementCollector(doc)
+                .OfClass(typeof(DataStorage))
+                .Cast<DataStorage>()
+                .FirstOrDefault(ds => ds.GetEntity(schema).IsValid());
+            return dataStorage;
+        }
+
+        /// <summary>
+        /// Must run inside an open transaction because it adds an element. The empty map is written
+        /// so that later reads get a dictionary, not null.
+        /// </summary>
+        internal static DataStorage Create(Document doc)
+        {
+            Schema schema = RevitXmlSchema.GetSchema();
+
+            DataStorage ds = DataStorage.Create(doc);
+
+            Entity entity = new Entity(schema);
+
+            IDictionary<string, string> map1 = new Dictionary<string, string>();
+            entity.Set(schema.GetField("XmlDocuments"), map1);
+
+            ds.SetEntity(entity);
+            return ds;
+        }
+    }
+}
