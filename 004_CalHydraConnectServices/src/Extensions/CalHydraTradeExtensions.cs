@@ -12,9 +12,9 @@ namespace CalHydraConnect.Services.Extensions
         /// </summary>
         private static readonly Dictionary<CalHydraTrade, HashSet<string>> TradeLayers = new Dictionary<CalHydraTrade, HashSet<string>>
         {
-            [CalHydraTrade.HeatingCooling] = new HashSet<string>() { "KW", "WW", "ZK", "AB", "CC", "NPW", "HYDR" },
-            [CalHydraTrade.DistrictHeating] = new HashSet<string> { "VL", "RL", "KVL", "KRL" },
-            [CalHydraTrade.Pipe] = new HashSet<string> { "SW", "SW_G", "RW", "RW_G", "LT", "NE", "AMW", "FT", "RWDR", "NEDR", "VAC" },
+            [CalHydraTrade.PlumbingWater] = new HashSet<string>() { "KW", "WW", "ZK", "AB", "CC", "NPW", "HYDR" },
+            [CalHydraTrade.Heating] = new HashSet<string> { "VL", "RL", "KVL", "KRL" },
+            [CalHydraTrade.WasteWater] = new HashSet<string> { "SW", "SW_G", "RW", "RW_G", "LT", "NE", "AMW", "FT", "RWDR", "NEDR", "VAC" },
         };
 
         public static bool IsAnyLayerSupported(this CalHydraTrade trade, IEnumerable<string> layers)
