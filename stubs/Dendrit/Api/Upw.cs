@@ -1,10 +1,141 @@
 // Stand-in for the company library (Dendrit.Api.Upw): the network document handed to the
 // calculation program.
 using System;
+using System.ComponentModel;
 using System.Globalization;
 
 namespace Dendrit.Api.Upw
 {
+    /// <summary>The medium of a network part; the description is its German name.</summary>
+    public enum UpwMedium
+    {
+        [Description("Undefiniert")]
+        Undefined,
+
+        [Description("Trinkwasser kalt")]
+        ColdWater,
+
+        [Description("Trinkwasser warm")]
+        HotWater,
+
+        [Description("Zirkulation")]
+        HotWaterCirculation,
+
+        [Description("Mieterversorgung kalt")]
+        TenantSupplyColdWater,
+
+        [Description("Mieterversorgung warm")]
+        TenantSupplyHotWater,
+
+        [Description("Befeuchtungswasser")]
+        HumidificationWater,
+
+        [Description("Bauwasser")]
+        ConstructionWater,
+
+        [Description("Kühlwasser")]
+        CoolingWater,
+
+        [Description("Löschwasser")]
+        FireExtinguishingWater,
+
+        [Description("Sondermedium")]
+        Special,
+
+        [Description("Schmutzwasser")]
+        SanitaryWaste,
+
+        [Description("Abwasser")]
+        WasteWater,
+
+        [Description("Häusliches Abwasser")]
+        WastewaterDomestic,
+
+        [Description("Industrieabwasser")]
+        WastewaterIndustrial,
+
+        [Description("Lüftungsleitung")]
+        SanitaryVent,
+
+        [Description("Regenwasser")]
+        RainWater,
+
+        [Description("Kondensat")]
+        CondensateWater,
+
+        [Description("Brauchwasser")]
+        IndustrialWater,
+
+        [Description("Seewasser")]
+        LakeWater,
+
+        [Description("Flusswasser")]
+        RiverWater,
+
+        [Description("Meerwasser")]
+        SeaWater,
+
+        [Description("Schwarz- und Grauwasser")]
+        BlackAndGreyWater,
+
+        [Description("Schwarzwasser")]
+        BlackWater,
+
+        [Description("Grauwasser")]
+        GreyWater,
+
+        [Description("Sonstige Entwässerung")]
+        OtherDrainage,
+
+        [Description("Schwarz- und Grauwasser (Nebenleitung)")]
+        BlackAndGreyWaterSecondary,
+
+        [Description("Schwarzwasser (Nebenleitung)")]
+        BlackWaterSecondary,
+
+        [Description("Grauwasser (Nebenleitung)")]
+        GreyWaterSecondary,
+
+        [Description("Sonstige Entwässerung (Nebenleitung)")]
+        OtherDrainageSecondary,
+
+        [Description("Kondensatentwässerung")]
+        CondensateDrainage,
+
+        [Description("Regenentwässerung")]
+        PluvialDrainage,
+
+        [Description("Ablaufwasser")]
+        DrainableWater,
+
+        [Description("Heizungswasser Vorlauf")]
+        HeatingWater,
+
+        [Description("Heizungswasser Rücklauf")]
+        HeatingReturnWater,
+
+        [Description("Kaltwasser Kälte")]
+        ChilledWater,
+
+        [Description("Kühlwasser Kondensator")]
+        CondenserWater,
+
+        [Description("Erdgas")]
+        NaturalGas,
+
+        [Description("Propan")]
+        Propane,
+
+        [Description("Butan")]
+        Butane,
+
+        [Description("Sonstiges")]
+        Other,
+
+        [Description("Anderes Medium")]
+        OtherMedium,
+    }
+
     /// <summary>A point of the network; two positions with the same coordinates are equal.</summary>
     public class UpwPosition : IEquatable<UpwPosition>
     {
