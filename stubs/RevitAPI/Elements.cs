@@ -199,12 +199,30 @@ namespace Autodesk.Revit.DB
 
     public class Category
     {
-        public Category(string name, BuiltInCategory builtInCategory)
+        private static readonly Dictionary<BuiltInCategory, Category> Categories = new Dictionary<BuiltInCategory, Category>
+        {
+            [BuiltInCategory.OST_Areas] = new Category("Flächen", BuiltInCategory.OST_Areas),
+            [BuiltInCategory.OST_Rooms] = new Category("Räume", BuiltInCategory.OST_Rooms),
+            [BuiltInCategory.OST_PipeCurves] = new Category("Rohre", BuiltInCategory.OST_PipeCurves),
+            [BuiltInCategory.OST_FlexPipeCurves] = new Category("Flexible Rohre", BuiltInCategory.OST_FlexPipeCurves),
+            [BuiltInCategory.OST_PipeFitting] = new Category("Rohrformteile", BuiltInCategory.OST_PipeFitting),
+            [BuiltInCategory.OST_PipeAccessory] = new Category("Rohrzubehör", BuiltInCategory.OST_PipeAccessory),
+            [BuiltInCategory.OST_PipeInsulations] = new Category("Rohrdämmungen", BuiltInCategory.OST_PipeInsulations),
+            [BuiltInCategory.OST_PlumbingFixtures] = new Category("Sanitärinstallationen", BuiltInCategory.OST_PlumbingFixtures),
+            [BuiltInCategory.OST_MechanicalEquipment] = new Category("HLS-Bauteile", BuiltInCategory.OST_MechanicalEquipment),
+            [BuiltInCategory.OST_PipingSystem] = new Category("Rohrsysteme", BuiltInCategory.OST_PipingSystem),
+            [BuiltInCategory.OST_PipeTags] = new Category("Rohrbeschriftungen", BuiltInCategory.OST_PipeTags),
+            [BuiltInCategory.OST_GenericAnnotation] = new Category("Allgemeine Beschriftungen", BuiltInCategory.OST_GenericAnnotation),
+        };
+
+        private Category(string name, BuiltInCategory builtInCategory)
         {
             Name = name;
             BuiltInCategory = builtInCategory;
             Id = new ElementId(builtInCategory);
         }
+
+        public static Category GetCategory(Document document, BuiltInCategory categoryId) => Categories[categoryId];
 
         public string Name { get; }
         public BuiltInCategory BuiltInCategory { get; }

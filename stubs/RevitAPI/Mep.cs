@@ -362,7 +362,7 @@ namespace Autodesk.Revit.DB.Plumbing
         public Pipe(PipeType pipeType, MEPSystem system, XYZ start, XYZ end, double diameter)
             : base(pipeType.Document, system, start, end, diameter)
         {
-            Category = new Category("Rohre", BuiltInCategory.OST_PipeCurves);
+            Category = Category.GetCategory(Document, BuiltInCategory.OST_PipeCurves);
             AddParameter(new Parameter(TypeDefinition, StorageType.ElementId, pipeType.Id) { Accepts = v => Document.GetElement((ElementId)v) is PipeType });
         }
 
@@ -378,7 +378,7 @@ namespace Autodesk.Revit.DB.Plumbing
         public FlexPipe(Document document, MEPSystem system, IList<XYZ> points, double diameter)
             : base(document, system, points.First(), points.Last(), diameter)
         {
-            Category = new Category("Flexible Rohre", BuiltInCategory.OST_FlexPipeCurves);
+            Category = Category.GetCategory(Document, BuiltInCategory.OST_FlexPipeCurves);
             Points = points.ToList();
         }
 

@@ -4,12 +4,11 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
-using Talrovel.Api.Hydraulic.Cad;
-using Talrovel.Api.Hydraulic.Common.Components.Allgemein;
-using Talrovel.Api.Hydraulic.Extensions;
-using Talrovel.Api.Hydraulic.Olv;
-using Talrovel.Common.Utilities.Progress;
-using Talrovel.Utils.Common.Messages;
+using Dendrit.Api.Hydraulic.Cad;
+using Dendrit.Api.Hydraulic.Common.Components.Allgemein;
+using Dendrit.Api.Hydraulic.Extensions;
+using Dendrit.Common.Utilities.Progress;
+using Dendrit.Utils.Common.Messages;
 using CalHydraConnect.Services;
 using FamilyInstance = Autodesk.Revit.DB.FamilyInstance;
 

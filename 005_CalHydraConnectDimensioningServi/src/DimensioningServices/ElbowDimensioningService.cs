@@ -3,12 +3,12 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
-using Talrovel.Api.Hydraulic.Cad;
-using Talrovel.Api.Hydraulic.Common.Components.Allgemein;
-using Talrovel.Api.Hydraulic.Extensions;
+using Dendrit.Api.Hydraulic.Cad;
+using Dendrit.Api.Hydraulic.Common.Components.Allgemein;
+using Dendrit.Api.Hydraulic.Extensions;
 using CalHydraConnect.DimensioningService.Extensions;
 using CalHydraConnect.Services;
-using Talrovel.Utils.Common.Messages;
+using Dendrit.Utils.Common.Messages;
 
 namespace CalHydraConnect.DimensioningService.DimensioningServices
 {

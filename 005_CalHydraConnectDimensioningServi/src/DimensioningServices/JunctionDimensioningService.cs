@@ -80,9 +80,10 @@ namespace CalHydraConnect.DimensioningService.DimensioningServices
 
                 if (allComponents.Any(j => j.Component == null))
                 {
-                    // If any branch lacks a component the whole system reports failure at once,
-                    // and the remaining tees are not processed.
-                    return false;
+                    // A tee with a branch lacking a component is left unchanged and counts as a
+                    // failure; the remaining tees are still processed.
+                    success = false;
+                    continue;
                 }
 
                 // The branch with the largest Nennweite decides the type, e.g. branches of 50, 50

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
-using Talrovel.Utils.Common;
+using Dendrit.Utils.Common;
 
 namespace CalHydraConnect.DimensioningService.Extensions
 {
@@ -90,7 +90,7 @@ namespace CalHydraConnect.DimensioningService.Extensions
 			}
 
 			// A system with no pipes yields an empty sequence, never null.
-			return _pipeSystemDict.TryGetValue(pipingSystem.Id, out List<Pipe> pipes) ? pipes : Enumerable.Empty<Pipe>();
+			return _pipeSystemDict.TryGetValue(pipingSystem.Id, out List<Pipe> systemPipes) ? systemPipes : Enumerable.Empty<Pipe>();
 		}
 
 		public static IEnumerable<FlexPipe> GetFlexPipesFromCache(this PipingSystem pipingSystem)
@@ -123,7 +123,7 @@ namespace CalHydraConnect.DimensioningService.Extensions
 				}
 			}
 
-			return _flexPipeSystemDict.TryGetValue(pipingSystem.Id, out var pipes) ? pipes : Enumerable.Empty<FlexPipe>();
+			return _flexPipeSystemDict.TryGetValue(pipingSystem.Id, out var systemPipes) ? systemPipes : Enumerable.Empty<FlexPipe>();
 		}
 
 		public static IEnumerable<FamilyInstance> GetFamilyInstancesFromCache(this PipingSystem pipingSystem)

@@ -349,13 +349,8 @@ public class ParameterTransferService
         switch (type)
         {
             case StorageType.Integer:
-                var unitAttribute =
-                    (ValueDescription)Attribute.GetCustomAttribute(dendritPropertyInfo, typeof(ValueDescription))!;
-                var unit = unitAttribute.Unit;
-                // The int is widened to double for conversion, and the converted double is what
-                // gets set.
-                var value1 = ConvertUnit(value, unit);
-                revitParameter.Set(value1 ?? value);
+                // Integer parameters have no unit, so the value is set as it is.
+                revitParameter.Set(value);
                 return true;
             case StorageType.String:
                 var unitAttribute2 =

@@ -15,7 +15,7 @@ public class UnitsConversionService
     {
         { "m", new UnitItem(UnitTypeId.Meters) },
         { "mm", new UnitItem(UnitTypeId.Millimeters) },
-        { "W/(m*K)", new UnitItem(UnitTypeId.WattsPerSquareMeterKelvin) },
+        { "W/(m*K)", new UnitItem(UnitTypeId.WattsPerMeterKelvin) },
         { "l", new UnitItem(UnitTypeId.Liters) },
         { "l/s", new UnitItem(UnitTypeId.LitersPerSecond) },
         { "cm/m", new UnitItem(UnitTypeId.Percentage) },

@@ -113,18 +113,43 @@ namespace Dendrit.Api.Hydraulic.Common
 
         [ValueDescription("hPa/m", "0.00")]
         public double Rohrreibungsdruckgefaelle { get; set; }
+
+        /// <summary>Thickness of the insulation the section needs; 0 for none.</summary>
+        [ValueDescription("mm")]
+        public double Daemmdicke { get; set; }
+    }
+
+    /// <summary>The result for an area (roof or open area) imported as a room, found by its unique id.</summary>
+    public class AreaResult
+    {
+        public AreaResult(CadHandle cadHandle, double flaeche, double regenwasserabfluss)
+        {
+            CadHandle = cadHandle;
+            Flaeche = flaeche;
+            Regenwasserabfluss = regenwasserabfluss;
+        }
+
+        public CadHandle CadHandle { get; }
+
+        [ValueDescription("m²", "0.00")]
+        public double Flaeche { get; }
+
+        [ValueDescription("l/s", "0.00")]
+        public double Regenwasserabfluss { get; }
     }
 
     public class CalculationResult
     {
-        public CalculationResult(Section[] sections, Component[] components)
+        public CalculationResult(Section[] sections, Component[] components, AreaResult[] areas = null)
         {
             Sections = sections;
             Components = components;
+            Areas = areas ?? new AreaResult[0];
         }
 
         public Section[] Sections { get; }
         public Component[] Components { get; }
+        public AreaResult[] Areas { get; }
     }
 }
 
@@ -157,9 +182,6 @@ namespace Dendrit.Api.Hydraulic.Common.Components.Allgemein
 
         [ValueDescription("m", "0.00")]
         public double Laenge { get; set; }
-
-        [ValueDescription("mm")]
-        public double Daemmdicke { get; set; }
     }
 
     /// <summary>A calculated valve, fitting or consumer with its catalogue article.</summary>
