@@ -374,9 +374,9 @@ namespace Autodesk.Revit.DB.Plumbing
 
     public class FlexPipe : MEPCurve
     {
-        /// <summary>Host side: draws a flex pipe through points; its connectors sit at the first and last point.</summary>
+        /// <summary>Host side: draws a flex pipe through points; its first connector sits at the last point, its second at the first point.</summary>
         public FlexPipe(Document document, MEPSystem system, IList<XYZ> points, double diameter)
-            : base(document, system, points.First(), points.Last(), diameter)
+            : base(document, system, points.Last(), points.First(), diameter)
         {
             Category = Category.GetCategory(Document, BuiltInCategory.OST_FlexPipeCurves);
             Points = points.ToList();

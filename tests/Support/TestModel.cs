@@ -49,7 +49,7 @@ namespace CalHydraConnect.Tests.Support
             P4 = Pipe(Transition, 1, Valve, 0);
             P5 = Pipe(Tee, 2, null, 0, new XYZ(5, 5, 0));
             Flex = new FlexPipe(Document, System, new[] { new XYZ(10, 10.1, 0), new XYZ(10, 11, 0), new XYZ(11, 12, 0), new XYZ(12, 12, 0) }, 20 / 304.8);
-            Join(Flex, 0, Valve, 1);
+            Join(Flex, 1, Valve, 1);
 
             Roof = new Area(Document, "Dach 1", "1", new[] { new XYZ(0, 0, 9), new XYZ(10, 0, 9), new XYZ(10, 10, 9) });
             Roof.AddParameter(new Parameter(new InternalDefinition("Regenwasserabfluss"), StorageType.Double, 0d, UnitTypeId.LitersPerSecond));

@@ -1,5 +1,5 @@
 // Stand-in for the company library (Dendrit.Api.Upw): the network document handed to the
-// calculation program.
+// calculation program. Components are joined where their connections share a position.
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -157,5 +157,84 @@ namespace Dendrit.Api.Upw
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0}; {1}; {2})", X, Y, Z);
+    }
+
+    public class UpwConnection
+    {
+        public UpwConnection(string id, UpwPosition position)
+        {
+            Id = id;
+            Position = position;
+        }
+
+        public string Id { get; }
+        public UpwPosition Position { get; }
+    }
+
+    /// <summary>A network part: Type is "PipeSegment" or the id of a catalogue component.</summary>
+    public class UpwComponent
+    {
+        public UpwComponent(string id, string type, UpwMedium medium, UpwConnection[] connections)
+        {
+            Id = id;
+            Type = type;
+            Medium = medium;
+            Connections = connections;
+        }
+
+        public string Id { get; }
+        public string Type { get; }
+        public UpwMedium Medium { get; }
+        public UpwConnection[] Connections { get; }
+    }
+
+    public enum UpwRoomType
+    {
+        Room,
+        RoofArea,
+        OpenArea,
+    }
+
+    public class UpwRoom
+    {
+        public UpwRoom(string id, string name, UpwRoomType type, UpwPosition[] boundary)
+        {
+            Id = id;
+            Name = name;
+            Type = type;
+            Boundary = boundary;
+        }
+
+        public string Id { get; }
+        public string Name { get; }
+        public UpwRoomType Type { get; }
+        public UpwPosition[] Boundary { get; }
+    }
+
+    public class UpwDocument
+    {
+        public UpwDocument(UpwComponent[] components, UpwRoom[] rooms)
+        {
+            Components = components;
+            Rooms = rooms;
+        }
+
+        public UpwComponent[] Components { get; }
+        public UpwRoom[] Rooms { get; }
+    }
+
+    /// <summary>A value of a component parameter, in the unit of the component.</summary>
+    public class UpwParameter
+    {
+        public UpwParameter(string componentId, string parameterId, object value)
+        {
+            ComponentId = componentId;
+            ParameterId = parameterId;
+            Value = value;
+        }
+
+        public string ComponentId { get; }
+        public string ParameterId { get; }
+        public object Value { get; }
     }
 }
