@@ -8,7 +8,21 @@ namespace Autodesk.Revit.UI
 {
     public class UIApplication
     {
+        private readonly UIControlledApplication _controlledApplication;
+
+        public UIApplication()
+        {
+        }
+
+        /// <summary>Host side: the running application whose add-ins registered their panes at start-up.</summary>
+        public UIApplication(UIControlledApplication controlledApplication) => _controlledApplication = controlledApplication;
+
         public UIDocument ActiveUIDocument { get; set; }
+
+        public DockablePane GetDockablePane(DockablePaneId id) => _controlledApplication.DockablePanes[id];
+
+        /// <summary>The host lets the user drop the data into the active view, where the handler takes it.</summary>
+        public void DoDragDrop(object data, IDropHandler handler) => handler.Execute(ActiveUIDocument, data);
     }
 
     public class UIDocument
@@ -26,6 +40,9 @@ namespace Autodesk.Revit.UI
         public ICollection<ElementId> ShownElementIds { get; private set; } = new List<ElementId>();
 
         public void ShowElements(ICollection<ElementId> elementIds) => ShownElementIds = elementIds.ToList();
+
+        /// <summary>The user places one instance of the type; the host puts it at the origin of the view.</summary>
+        public void PromptForFamilyInstancePlacement(FamilySymbol familySymbol) => new FamilyInstance(familySymbol, XYZ.Zero);
     }
 }
 
