@@ -12,7 +12,9 @@
 // - Heated media get an insulation as thick as the nominal size.
 // - Roof and open areas drain 0.03 l/(s·m²) of their plan area, open areas with a runoff
 //   coefficient of 0.5.
-// - Every connection that meets no other one is reported as an open end.
+// - Every connection that meets no other one is reported as an open end, and every part that
+//   is reached from the supply through a connection of the catalogue type "Out" while it has
+//   one of type "In" as turned against the flow.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +29,9 @@ using Dendrit.Api.Hydraulic.Common;
 using Dendrit.Api.Hydraulic.Common.Components.Allgemein;
 using Dendrit.Api.Hydraulic.Identifiers;
 using Dendrit.Api.Upw;
+using Dendrit.ComponentMapperWrapper.Api;
+using Dendrit.ComponentMapperWrapper.Client;
+using ConnectionType = Dendrit.ComponentMapperWrapper.Model.ConnectionType;
 using Dendrit.Common.XmlSerialization;
 using Dendrit.Utils.Common.Messages;
 
@@ -160,7 +165,18 @@ namespace Dendrit.Api.CalHydra.Rpc
             {
                 foreach (var connection in component.Connections.Where(c => positions[c.Position] == 1))
                 {
-                    messages.Add(new Message(MessageSeverity.Warning, $"Offenes Leitungsende an {component.Id} ({connection.Position}).", new[] { component.Id.Split('*')[0] }));
+                    messages.Add(new Message(MessageSeverity.Warning, $"Offenes Leitungsende an {component.Id} ({connection.Position}).", new[] { component.Id.Split('*')[0] }, MessageCodes.OpenEnd));
+                }
+            }
+
+            var connectionTypes = new ComponentMapperApi(new Configuration()).ApiV20MapGetComponentsPost(null)
+                .SelectMany(c => c.Symbol.Connections.Items.Select(i => (Key: (c.Id, i.Id), i.Type))).ToDictionary(c => c.Key, c => c.Type);
+            foreach (var (part, entry) in EntryConnections(upwDocument))
+            {
+                if (connectionTypes.GetValueOrDefault((part.Type, entry.Id)) == ConnectionType.Out
+                    && part.Connections.Any(c => connectionTypes.GetValueOrDefault((part.Type, c.Id)) == ConnectionType.In))
+                {
+                    messages.Add(new Message(MessageSeverity.Error, $"{part.Type} {part.Id} ist gegen die Fließrichtung eingebaut.", new[] { part.Id }, MessageCodes.FlowDirection));
                 }
             }
 
@@ -171,6 +187,27 @@ namespace Dendrit.Api.CalHydra.Rpc
         public CalculationResult GetCalculationResult(CalHydraTrade trade)
         {
             return _networks.TryGetValue(trade, out var network) ? Calculate(trade, network) : null;
+        }
+
+        /// <summary>For each part, the connection through which it is first reached from the supply.</summary>
+        private static IEnumerable<(UpwComponent Part, UpwConnection Entry)> EntryConnections(UpwDocument network)
+        {
+            var reached = new HashSet<UpwComponent>();
+            var open = new Queue<UpwPosition>(network.Components.Where(c => c.Type == "PipeSegment").Take(1).SelectMany(c => c.Connections).Select(c => c.Position));
+            while (open.Count > 0)
+            {
+                var position = open.Dequeue();
+                foreach (var component in network.Components.Where(c => !reached.Contains(c) && c.Connections.Any(n => n.Position.Equals(position))).ToList())
+                {
+                    reached.Add(component);
+                    if (component.Type != "PipeSegment")
+                    {
+                        yield return (component, component.Connections.First(n => n.Position.Equals(position)));
+                    }
+
+                    foreach (var next in component.Connections.Select(n => n.Position)) open.Enqueue(next);
+                }
+            }
         }
 
         private static ObjectSerializer Serializer()

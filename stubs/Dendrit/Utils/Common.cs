@@ -27,14 +27,21 @@ namespace Dendrit.Utils.Common.Messages
         Error,
     }
 
+    /// <summary>The codes of the messages that a quick fix can mend.</summary>
+    public static class MessageCodes
+    {
+        public const string OpenEnd = "OpenEnd";
+        public const string FlowDirection = "FlowDirection";
+    }
+
     public class Message
     {
-        public Message(MessageSeverity severity, string text, IEnumerable<string> elementIds = null, params System.Type[] quickFixTypes)
+        public Message(MessageSeverity severity, string text, IEnumerable<string> elementIds = null, string code = null)
         {
             Severity = severity;
             Text = text;
             ElementIds = new List<string>(elementIds ?? new string[0]);
-            QuickFixTypes = quickFixTypes;
+            Code = code;
         }
 
         public MessageSeverity Severity { get; }
@@ -43,8 +50,8 @@ namespace Dendrit.Utils.Common.Messages
         /// <summary>The ids of the model elements the message is about.</summary>
         public IReadOnlyList<string> ElementIds { get; }
 
-        /// <summary>The quick fixes that may mend what the message reports.</summary>
-        public System.Type[] QuickFixTypes { get; }
+        /// <summary>What kind of problem the message reports, one of MessageCodes or null.</summary>
+        public string Code { get; }
 
         public override string ToString() => $"{Severity}: {Text}";
     }
