@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using CalHydraConnect.Services.PredefinedFamilies;
-using Talrovel.Api.CalHydra;
+using Dendrit.Api.CalHydra;
 
 namespace CalHydraConnect.Ui.Controls.PredefinedFamilies;
 
@@ -94,7 +94,7 @@ public partial class PredefinedFamiliesCtrl : INotifyPropertyChanged
         // An unnamed root is flattened, so its children become the top-level nodes. A named root
         // is shown as one node.
         FamilyTreeViewModels = string.IsNullOrEmpty(familyTree.Name)
-            ? familyTree.TreeItem.Select(ti => new FamilyTreeViewModel(ti, null)).ToArray()
+            ? (familyTree.TreeItem ?? []).Select(ti => new FamilyTreeViewModel(ti, null)).ToArray()
             : [new FamilyTreeViewModel(familyTree, null)];
     }
 

@@ -196,7 +196,7 @@ namespace CalHydraConnect.Ui.FamilyMappingsDialog.ViewModels
         {
             var fileDialog = new OpenFileDialog
             {
-                Title = "Family Mapping - Datei speichern",
+                Title = "Family Mapping - Datei öffnen",
                 Filter = $"Family Mapping - Datei(*{ComponentsMappingExtension})|*{ComponentsMappingExtension}",
                 DefaultExt = ComponentsMappingExtension,
                 Multiselect = false,

@@ -1,14 +1,13 @@
-using Talrovel.Api.CalHydra;
-using Talrovel.Api.ComponentParameter;
+using Dendrit.Api.CalHydra;
+using Dendrit.Api.ComponentParameter;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using CalHydraConnect.Services.Contracts.Components.Talrovel;
+using CalHydraConnect.Services.Contracts.Components.Dendrit;
 using CalHydraConnect.Services.Contracts.Components.Revit;
 using CalHydraConnect.Services.Extensions;
-using Talrovel.Common.Utilities.Attributes;
-using Talrovel.Common.Utilities.Domain;
+using Dendrit.Common.Utilities.Attributes;
 using CalHydraConnect.Services.ConnectionMappings;
 
 namespace CalHydraConnect.Ui.FamilyMappingsDialog.ViewModels;
@@ -22,7 +21,7 @@ public class MappingRowViewModel : INotifyPropertyChanged
     private readonly CalHydraTrade _trade;
     private readonly CategoryViewModel[] _availableCategories;
     private CategoryViewModel _selectedCategory;
-    private TalrovelComponent _selectedComponent;
+    private DendritComponent _selectedComponent;
     private readonly ComponentParameterObjectFactory _componentParameterObjectFactory;
 
     public ConnectionMappingControlViewModel ConnectionMappingControlViewModel { get; }
@@ -48,14 +47,14 @@ public class MappingRowViewModel : INotifyPropertyChanged
     /// Lists components from every category, not only the selected one. A new list is built on
     /// every read.
     /// </summary>
-    public IEnumerable<TalrovelComponent> AvailableComponents
+    public IEnumerable<DendritComponent> AvailableComponents
         => _availableCategories.SelectMany(cat => cat.Components)
             .OrderBy(com => com.Category)
             .ThenBy(com => com.Name)
             .Distinct()
             .ToList();
 
-    public TalrovelComponent SelectedComponent
+    public DendritComponent SelectedComponent
     {
         get => _selectedComponent;
         set
@@ -183,7 +182,7 @@ public class MappingRowViewModel : INotifyPropertyChanged
         ConnectionMappingControlViewModel.UpdateConnections();
     }
 
-    private void UpdateParameterMappings(TalrovelComponent component)
+    private void UpdateParameterMappings(DendritComponent component)
     {
         // Rebuilt from the component's parameter list with no family parameter id, so earlier
         // selections are discarded.
@@ -211,19 +210,19 @@ public class MappingRowViewModel : INotifyPropertyChanged
         }
     }
 
-    public static void CheckAddMissingComponentConnections(TalrovelComponent? talrovelComponent, List<ConnectionMappingItem> connections)
+    public static void CheckAddMissingComponentConnections(DendritComponent? talrovelComponent, List<ConnectionMappingItem> connections)
     {
         if (talrovelComponent == null) return;
 
         foreach (var componentConnection in talrovelComponent.Connections)
         {
             if (connections.All(c => c.ComponentConnection?.Id != componentConnection.Id))
-                connections.Add(new ConnectionMappingItem(FamilyConnection: null,
-                    ComponentConnection: new ComponentConnectionItem(componentConnection.Id, componentConnection.Direction, componentConnection.Layers, componentConnection.Name)));
+                connections.Add(new ConnectionMappingItem(familyConnection: null,
+                    componentConnection: new ComponentConnectionItem(componentConnection.Id, componentConnection.Direction, componentConnection.Layers, componentConnection.Name)));
         }
     }
 
-    private ComponentConnectionItem? ConvertToComponentConnectionItem(TalrovelComponent? talrovelComponent, string? connectionId)
+    private ComponentConnectionItem? ConvertToComponentConnectionItem(DendritComponent? talrovelComponent, string? connectionId)
     {
         if (talrovelComponent == null || string.IsNullOrEmpty(connectionId)) return null;
         // Throws if the mapper returns a connection id the component does not have.

@@ -1,4 +1,4 @@
-using Talrovel.Common.Utilities.Attributes;
+using Dendrit.Common.Utilities.Attributes;
 
 namespace CalHydraConnect.Ui.FamilyMappingsDialog.ViewModels;
 

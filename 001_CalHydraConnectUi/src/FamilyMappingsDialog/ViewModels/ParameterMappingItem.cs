@@ -3,8 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using CalHydraConnect.Services.Contracts.Components.Revit;
-using Talrovel.Api.ComponentParameter;
-using Talrovel.Common.Utilities.Extensions;
+using Dendrit.Api.ComponentParameter;
 
 namespace CalHydraConnect.Ui.FamilyMappingsDialog.ViewModels
 {

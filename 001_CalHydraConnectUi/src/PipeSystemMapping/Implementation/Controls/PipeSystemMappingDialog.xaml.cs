@@ -58,7 +58,7 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls
             // dialog is shown.
             ViewModel.InitialTrade = currentTrade;
 
-            if (!ShowDialog() is true) return null;
+            if (ShowDialog() != true) return null;
 
             // The result is rebuilt from every trade, not only the selected one, so assignments
             // made under other trades are kept.

@@ -135,7 +135,9 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls
 
             if (treeViewItem == null) // drag over the blank area
             {
-                dropDetails.CurrentDraggedItem = PipingSystemTreeView.Items.MoveCurrentToLast();
+                // Over the blank area the drop goes after the last item.
+                PipingSystemTreeView.Items.MoveCurrentToLast();
+                if (dropDetails != null) dropDetails.CurrentDraggedOverItem = PipingSystemTreeView.Items.CurrentItem;
 
                 e.Effects = DragDropEffects.Move;
                 e.Handled = true;

@@ -3,11 +3,11 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using CalHydraConnect.Services.Contracts.Components.Revit;
 using CalHydraConnect.Ui.AreaMapping.Contracts;
-using Talrovel.Ui.Wpf.ViewModels;
+using Dendrit.Ui.Wpf.ViewModels;
 
 namespace CalHydraConnect.Ui.AreaMapping.Implementation.Controls.ViewModels
 {
-    public sealed class AreaMappingViewModel : TalrovelDialogViewModel
+    public sealed class AreaMappingViewModel : DendritDialogViewModel
     {
         #region Fields
 
@@ -69,6 +69,10 @@ namespace CalHydraConnect.Ui.AreaMapping.Implementation.Controls.ViewModels
                         Dachflächen.Add(fläche);
                 }
             }
+
+            // The filter stored with the mapping comes back with it.
+            _searchPattern = areaMapping.AreaSearchPattern ?? string.Empty;
+            OnPropertyChanged(nameof(SearchPattern));
 
             // Runs after both assigned lists are filled, otherwise restored areas would still
             // appear as available.

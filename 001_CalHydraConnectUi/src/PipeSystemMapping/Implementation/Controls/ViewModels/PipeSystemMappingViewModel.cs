@@ -65,21 +65,21 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls.ViewModel
 
             // Used in pack URIs so images resolve from this assembly even when loaded by another
             // host.
-            string currentAssemblyName = Assembly.GetExecutingAssembly().FullName!; 
+            string currentAssemblyName = Assembly.GetExecutingAssembly().GetName().Name!;
             
-            DendritTrade dendritTradeWater = new DendritTrade(CalHydraTrade.Water)
+            DendritTrade dendritTradeWater = new DendritTrade(CalHydraTrade.PlumbingWater)
             {
                 Layers = water,
                 ImageSource = new BitmapImage(new Uri($"pack://application:,,,/{currentAssemblyName};component/Images/water_tap.png"))
             };
             
-            DendritTrade dendritTradeSolidWaste = new DendritTrade(CalHydraTrade.Solidwaste)
+            DendritTrade dendritTradeSolidWaste = new DendritTrade(CalHydraTrade.WasteWater)
             {
                 Layers = extractionSanitaryAndRainWater,
                 ImageSource = new BitmapImage(new Uri($"pack://application:,,,/{currentAssemblyName};component/Images/toilet.png"))
             };
             
-            DendritTrade dendritTradeGas = new DendritTrade(CalHydraTrade.GasAndHeating)
+            DendritTrade dendritTradeGas = new DendritTrade(CalHydraTrade.Heating)
             {
                 Layers = gas,
                 ImageSource = new BitmapImage(new Uri($"pack://application:,,,/{currentAssemblyName};component/Images/thermometer.png"))
@@ -90,6 +90,10 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls.ViewModel
             tradeLayerWrapper.Add(dendritTradeGas.Name, dendritTradeGas);
 
             AvailableDendritTrades = tradeLayerWrapper.Select(el => el.Value).ToList();
+            // The available list is derived from the store and the layers, so a change of a layer
+            // announces it anew.
+            foreach (DendritMediumToRevitMediaMapping layer in AvailableDendritTrades.SelectMany(t => t.Layers))
+                layer.PipingSystems.CollectionChanged += (_, _) => OnPropertyChanged(nameof(AvailablePipingSystems));
             // InitialTrade is still its default here, so this requires a trade matching the enum
             // default.
             SelectedDendritTrade = AvailableDendritTrades.Single(dt => dt.CalHydraTrade == InitialTrade);
@@ -105,6 +109,7 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls.ViewModel
                 if (Equals(value, _pipingSystemsStore)) return;
                 _pipingSystemsStore = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(AvailablePipingSystems));
             }
         }
         

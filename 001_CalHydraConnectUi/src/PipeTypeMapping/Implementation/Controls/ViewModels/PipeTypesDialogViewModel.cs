@@ -4,7 +4,6 @@ namespace CalHydraConnect.Ui.PipeTypeMapping.Implementation.Controls.ViewModels 
     using CalHydraConnect.Services.Dimensioning;
     using Dendrit.Labeling.Data;
     using Dendrit.Labeling.Data.Persistence;
-    using Dendrit.Labeling.Data.Ui.Commands;
     using Dendrit.Ui.Wpf.ViewModels;
 
     public sealed class PipeTypesDialogViewModel : DendritDialogViewModel {

@@ -4,10 +4,10 @@ using System.Windows;
 using System.Windows.Input;
 using CalHydraConnect.Ui.Controls.Labeling;
 using CalHydraConnect.Ui.PipeTypeMapping.Implementation.Controls.ViewModels;
-using Talrovel.Labeling.Data;
-using Talrovel.Labeling.Data.Persistence;
-using Talrovel.Labeling.Data.Types;
-using Talrovel.Labeling.Data.Ui;
+using Dendrit.Labeling.Data;
+using Dendrit.Labeling.Data.Persistence;
+using Dendrit.Labeling.Data.Types;
+using Dendrit.Labeling.Data.Ui;
 using Telerik.Windows.Controls;
 
 namespace CalHydraConnect.Ui.PipeTypeMapping.Implementation.Controls.Views;

@@ -33,7 +33,7 @@ namespace CalHydraConnect.Ui.PipeTypeMapping.Implementation.Controls.Views {
             // An empty or missing result leaves nothing to map; callers get null here, not the old
             // mapping.
             if (calculationResult == null || !calculationResult.Sections.Any()) {
-                MessageBox.Show(Resources.ImportFehler_NochKeinBerechnungsergebnis);
+                MessageBox.Show(Properties.Resources.ImportFehler_NochKeinBerechnungsergebnis);
                 return null;
             }
 
@@ -82,6 +82,11 @@ namespace CalHydraConnect.Ui.PipeTypeMapping.Implementation.Controls.Views {
             // ParameterMappingConfiguration must already be set by Execute, otherwise this line
             // throws.
             ViewModel.ParameterMappingConfiguration.SelectedTemplate = selectedParameterMapping;
+            // The view model raises no change for the values set above; setting it again makes
+            // the bindings read them.
+            var viewModel = ViewModel;
+            DataContext = null;
+            DataContext = viewModel;
             var dialogResult = ShowDialog();
 
             // Cancelling returns the old mapping unchanged, so the caller can always apply the
