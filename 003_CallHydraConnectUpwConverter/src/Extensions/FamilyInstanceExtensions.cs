@@ -1,12 +1,12 @@
 using CalHydraConnect.DimensioningService.ParameterTransferServices;
-using CalHydraConnect.Services.Contracts.Components.Talrovel;
+using CalHydraConnect.Services.Contracts.Components.Dendrit;
 using CalHydraConnect.Services.Contracts.Components.Revit;
 using CalHydraConnect.Services.Extensions;
 using CalHydraConnect.Services.FamilyMappings.Contract;
 using CallHydraConnect.UpwConverter.FamilyMappings.Implementation;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
-using Talrovel.Api.CalHydra;
+using Dendrit.Api.CalHydra;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -86,7 +86,7 @@ namespace CallHydraConnect.UpwConverter.Extensions
                     doc.ParameterBindings[revitInstanceDefinition] is ElementBinding;
 
                 var suitableTalrovelUnits =
-                    unitsConversionService.GetMatchingTalrovelUnitsForRevitParameter(revitInstanceParameter);
+                    unitsConversionService.GetMatchingDendritUnitsForRevitParameter(revitInstanceParameter);
 
                 // Only Double, String and Integer parameters are kept. Only doubles carry
                 // candidate units; the others get an empty list.
@@ -150,7 +150,7 @@ namespace CallHydraConnect.UpwConverter.Extensions
                 return false;
             }
 
-            var talrovelComponent = TalrovelComponentsRetriever.Instance.TryGetComponent(trade, mapping.ComponentId);
+            var talrovelComponent = DendritComponentsRetriever.Instance.TryGetComponent(trade, mapping.ComponentId);
             if (talrovelComponent == null)
             {
                 return false;

@@ -4,9 +4,9 @@ using System.Linq;
 using CallHydraConnect.UpwConverter.Extensions;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
-using Talrovel.ComponentMapperWrapper.Api;
-using Talrovel.ComponentMapperWrapper.Client;
-using Talrovel.ComponentMapperWrapper.Model;
+using Dendrit.ComponentMapperWrapper.Api;
+using Dendrit.ComponentMapperWrapper.Client;
+using Dendrit.ComponentMapperWrapper.Model;
 
 namespace CallHydraConnect.UpwConverter.FamilyMappings.Implementation
 {
@@ -31,7 +31,7 @@ namespace CallHydraConnect.UpwConverter.FamilyMappings.Implementation
 
         private DefaultMappingsRetriever(string backEndUrl)
         {
-            var configuration = new Talrovel.ComponentMapperWrapper.Client.Configuration { BasePath = backEndUrl };
+            var configuration = new Dendrit.ComponentMapperWrapper.Client.Configuration { BasePath = backEndUrl };
             _componentMapper = new ComponentMapperApi(configuration);
         }
 

@@ -3,7 +3,7 @@ using CalHydraConnect.Services.Persistence;
 using CalHydraConnect.Ui.Persistence;
 using CallHydraConnect.UpwConverter.Extensions;
 using Autodesk.Revit.DB;
-using Talrovel.ComponentMapperWrapper.Model;
+using Dendrit.ComponentMapperWrapper.Model;
 using System;
 using System.Collections.Generic;
 using System.IO;

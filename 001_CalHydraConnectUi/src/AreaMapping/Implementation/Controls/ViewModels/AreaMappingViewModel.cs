@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using CalHydraConnect.Services.Contracts.Components.Revit;
 using CalHydraConnect.Ui.AreaMapping.Contracts;
+using RevitArea = CalHydraConnect.Services.Contracts.Components.Revit.RevitArea;
 using Dendrit.Ui.Wpf.ViewModels;
 
 namespace CalHydraConnect.Ui.AreaMapping.Implementation.Controls.ViewModels
