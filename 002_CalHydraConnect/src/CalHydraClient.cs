@@ -14,11 +14,11 @@ using CalHydraConnect.Commands;
 using CalHydraConnect.DimensioningService.ParameterTransferServices;
 using CalHydraConnect.Extensions;
 using CalHydraConnect.Services;
-using CalHydraConnect.Services.Contracts.Components.Talrovel;
+using CalHydraConnect.Services.Contracts.Components.Dendrit;
 using CalHydraConnect.Services.Contracts.Components.Revit;
 using CalHydraConnect.Services.Dimensioning;
 using CalHydraConnect.Ui.AreaMapping.Contracts;
-using CalHydraConnect.Ui.AreaMapping.Implementation.Controls.AreaMappingDialog;
+using static CalHydraConnect.Ui.AreaMapping.Implementation.Controls.AreaMappingDialog;
 using CalHydraConnect.Ui.Contracts;
 using CalHydraConnect.Ui.Controls.MainView;
 using CalHydraConnect.Ui.FamilyMappingsDialog.Views;
@@ -28,27 +28,23 @@ using CalHydraConnect.Ui.PipeTypeMapping.Implementation.Controls.Views;
 using CallHydraConnect.UpwConverter;
 using CallHydraConnect.UpwConverter.FamilyMappings.Implementation;
 using CallHydraConnect.UpwConverter.Services;
-using Talrovel.Api.CalHydra;
-using Talrovel.Api.CalHydra.IPC.CalculationStateChanged;
-using Talrovel.Api.CalHydra.IPC.MessageCollectionChanged;
-using Talrovel.Api.CalHydra.Rpc;
-using Talrovel.Api.ComponentParameter;
-using Talrovel.Api.Hydraulic.Common;
-using Talrovel.Api.Upw;
-using Talrovel.Common.Utilities;
-using Talrovel.Common.Utilities.PackAndGo;
-using Talrovel.Common.UI.Helper;
-using Talrovel.Common.XmlSerialization;
-using Talrovel.Labeling.Data.Persistence;
-using Talrovel.pdod.Export;
-using Talrovel.Translation;
-using Talrovel.Utils.Common;
-using Talrovel.Utils.Lic.Licensing;
+using Dendrit.Api.CalHydra;
+using Dendrit.Api.CalHydra.IPC.CalculationStateChanged;
+using Dendrit.Api.CalHydra.IPC.MessageCollectionChanged;
+using Dendrit.Api.CalHydra.Rpc;
+using Dendrit.Api.ComponentParameter;
+using Dendrit.Api.Hydraulic.Common;
+using Dendrit.Api.Upw;
+using Dendrit.Common.Utilities;
+using Dendrit.Common.XmlSerialization;
+using Dendrit.Labeling.Data.Persistence;
+using Dendrit.pdod.Export;
+using Dendrit.Translation;
+using Dendrit.Utils.Common;
+using Dendrit.Utils.Lic.Licensing;
 using CalHydraConnect.Services.ConnectionMappings;
-using pdodpaket;
 using CalHydraConnect.Services.FamilyMappings.Contract;
-using CalHydraConnect.Services.ExtensionMethods;
-using Talrovel.Api.Hydraulic;
+using Dendrit.Api.Hydraulic;
 using CallHydraConnect.UpwConverter.Extensions;
 
 namespace CalHydraConnect
@@ -63,7 +59,7 @@ namespace CalHydraConnect
         private ICalHydraApplication _calHydraApplication;
         private bool _calhydraNotReachable;
         private FamilyMappingsController _familyMappingsController;
-        private Talrovel.Labeling.Data.Persistence.ParameterMappingConfiguration _parameterMappingConfiguration;
+        private Dendrit.Labeling.Data.Persistence.ParameterMappingConfiguration _parameterMappingConfiguration;
         private LabelingTemplatesConfiguration _labelingTemplatesConfiguration = new LabelingTemplatesConfiguration();
         private PipeSystemMapping _pipeSystemMapping;
         private PipeTypeMapping _pipeTypeMapping;
@@ -110,7 +106,7 @@ namespace CalHydraConnect
             }
         }
 
-        public Talrovel.Labeling.Data.Persistence.ParameterMappingConfiguration ParameterMappingConfiguration
+        public Dendrit.Labeling.Data.Persistence.ParameterMappingConfiguration ParameterMappingConfiguration
         {
             get => _parameterMappingConfiguration;
             set
@@ -383,7 +379,7 @@ namespace CalHydraConnect
 
             // Loads the component catalogue for the trade before UpwConverter and the parameter
             // list need it.
-            TalrovelComponentsRetriever.Instance.GetComponents(trade); // preload components
+            DendritComponentsRetriever.Instance.GetComponents(trade); // preload components
 
             var pipingSystemConverterItems = TryGetPipingSystemConverterItems(document, trade);
             if (pipingSystemConverterItems == null)
@@ -419,7 +415,7 @@ namespace CalHydraConnect
             _pipeTypeMapping = null;
             _commonMapping = null;
             LabelingTemplatesConfiguration = new LabelingTemplatesConfiguration();
-            ParameterMappingConfiguration = new Talrovel.Labeling.Data.Persistence.ParameterMappingConfiguration();
+            ParameterMappingConfiguration = new Dendrit.Labeling.Data.Persistence.ParameterMappingConfiguration();
             if (_calHydraApplication != null)
             {
                 RunSafe(application => application.NewProject(), Properties.Resources.CC_Fehler_beim_Erzeugen_einer_neuen_Zeichnung);
@@ -635,7 +631,7 @@ namespace CalHydraConnect
         {
             if (RunSafe(application => application.Show(), Properties.Resources.CC_Fehler_beim_Anzeigen_von_CALHYDRA))
             {
-                ShowMessagesToolViewCommand.MessagesToolView.UpdateMessages(null);
+                ShowMessagesToolViewCommand.MessagesToolView.UpdateMessages((MessageCollectionChangedEventArgs)null);
             }
         }
 
@@ -679,7 +675,7 @@ namespace CalHydraConnect
             // Without a saved mapping, the dialog is prefilled with every system whose medium is
             // known.
             var pipeSystemMapping = _pipeSystemMapping ?? new PipeSystemMapping(pipingSystems
-                .Where(p => p.SystemType.GetMedium() != UpwMedium.Undefined)
+                .Where(p => p.SystemType.GetMedium() != UpwMedium.OtherMedium)
                 .Select(p => new PipeSystemMappingItem(p.Name, p.SystemType.GetMedium())).ToArray());
 
             var newPipeSystemMapping = PipeSystemMappingDialogFactory.Execute(pipingSystems.Select(p => new PipingSystemStoreItem(p.Name, p.SystemType.ToString())), pipeSystemMapping, calHydraTrade);
@@ -873,7 +869,7 @@ namespace CalHydraConnect
             try
             {
                 var backendUrl = "https://componentmapper.example/";
-                TalrovelComponentsRetriever.CreateSingleton(backendUrl, Properties.Resources.Culture);
+                DendritComponentsRetriever.CreateSingleton(backendUrl, Properties.Resources.Culture);
                 DefaultMappingsRetriever.BackendUrl = backendUrl;
                 ConnectionsMapper.BackendUrl = backendUrl;
                 return new FamilyMappingsController(document, ComponentsMappingPath, ComponentsMappingExtension);

@@ -13,9 +13,9 @@ using CalHydraConnect.Services;
 using CalHydraConnect.Ui;
 using CalHydraConnect.Views.MainView;
 using CalHydraConnect.Views.Messages;
-using Talrovel.Labeling.Data.Persistence;
-using Talrovel.pdod.Export.Services;
-using Talrovel.Utils.Common;
+using Dendrit.Labeling.Data.Persistence;
+using Dendrit.pdod.Export.Services;
+using Dendrit.Utils.Common;
 using RevitApplication = Autodesk.Revit.UI.UIApplication;
 using Telerik.Licensing;
 

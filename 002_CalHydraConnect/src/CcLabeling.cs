@@ -1,7 +1,7 @@
 using System.IO;
 using CalHydraConnect.Services;
-using Talrovel.Labeling.Data.Persistence;
-using Talrovel.Labeling.Data.Types;
+using Dendrit.Labeling.Data.Persistence;
+using Dendrit.Labeling.Data.Types;
 
 namespace CalHydraConnect{
     public static class CcLabeling{

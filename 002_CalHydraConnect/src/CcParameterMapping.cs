@@ -2,15 +2,15 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using CalHydraConnect.Services;
-using Talrovel.Labeling.Data;
-using Talrovel.Labeling.Data.Persistence;
-using Talrovel.Labeling.Data.Types;
+using Dendrit.Labeling.Data;
+using Dendrit.Labeling.Data.Persistence;
+using Dendrit.Labeling.Data.Types;
 
 namespace CalHydraConnect
 {
     public static class CcParameterMapping
     {
-        public static string ParameterMappingsFolder = "ParameterMappings";
+        public static string ParameterMappingsFolder = "ParameterTemplates";
 
         /// <summary>
         /// Lookup order: project folder, then default templates copied into it, then the user

@@ -1,5 +1,5 @@
-using Talrovel.Api.CalHydra;
-using Talrovel.Api.Upw;
+using Dendrit.Api.CalHydra;
+using Dendrit.Api.Upw;
 using System;
 using System.Linq;
 using Autodesk.Revit.DB;
@@ -41,8 +41,9 @@ namespace CalHydraConnect
         }
 
         /// <summary>
-        /// Groups media into trades. OtherMedium and every value not listed throw, so
-        /// GetMedium(...).GetTrade() throws for unmapped pipe system types.
+        /// Groups media into trades, the media of the pipe-system dialog as the dialog groups them.
+        /// OtherMedium and every value not listed throw, so GetMedium(...).GetTrade() throws for
+        /// unmapped pipe system types.
         /// </summary>
         public static CalHydraTrade GetTrade(this UpwMedium upwMedium)
         {
@@ -55,7 +56,10 @@ namespace CalHydraConnect
                 case UpwMedium.TenantSupplyHotWater:
                 case UpwMedium.HumidificationWater:
                 case UpwMedium.ConstructionWater:
-                    return CalHydraTrade.BuildingServices;
+                case UpwMedium.CoolingWater:
+                case UpwMedium.FireExtinguishingWater:
+                case UpwMedium.Special:
+                    return CalHydraTrade.PlumbingWater;
 
                 case UpwMedium.SanitaryWaste:
                 case UpwMedium.WasteWater:
@@ -68,13 +72,28 @@ namespace CalHydraConnect
                 case UpwMedium.LakeWater:
                 case UpwMedium.RiverWater:
                 case UpwMedium.SeaWater:
-                    return CalHydraTrade.DrainageSewage;
+                case UpwMedium.BlackAndGreyWater:
+                case UpwMedium.BlackWater:
+                case UpwMedium.GreyWater:
+                case UpwMedium.OtherDrainage:
+                case UpwMedium.BlackAndGreyWaterSecondary:
+                case UpwMedium.BlackWaterSecondary:
+                case UpwMedium.GreyWaterSecondary:
+                case UpwMedium.OtherDrainageSecondary:
+                case UpwMedium.CondensateDrainage:
+                case UpwMedium.PluvialDrainage:
+                case UpwMedium.DrainableWater:
+                    return CalHydraTrade.WasteWater;
 
                 case UpwMedium.HeatingWater:
                 case UpwMedium.HeatingReturnWater:
                 case UpwMedium.ChilledWater:
                 case UpwMedium.CondenserWater:
-                    return CalHydraTrade.HeatingCooling;
+                case UpwMedium.NaturalGas:
+                case UpwMedium.Propane:
+                case UpwMedium.Butane:
+                case UpwMedium.Other:
+                    return CalHydraTrade.Heating;
 
                 default:
                     throw new InvalidOperationException($"Das Medium {upwMedium} kann keinem Gewerk zugeordnet werden.");

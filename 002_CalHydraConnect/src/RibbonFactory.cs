@@ -1,6 +1,6 @@
 using Autodesk.Revit.UI;
 using CalHydraConnect.Properties;
-using Talrovel.Translation.Generic;
+using Dendrit.Translation.Generic;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Interop;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
@@ -7,7 +8,7 @@ using CalHydraConnect.RevitApiAbstraction;
 namespace CalHydraConnect.Commands;
 
 [Transaction(TransactionMode.Manual), Regeneration(RegenerationOption.Manual)]
-internal class ShowIdCommand : IExternalCommand
+public class ShowIdCommand : IExternalCommand
 {
     public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
     {

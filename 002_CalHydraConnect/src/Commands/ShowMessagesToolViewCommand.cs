@@ -2,7 +2,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using CalHydraConnect.Views.Messages;
-using Talrovel.Api.CalHydra.IPC.MessageCollectionChanged;
+using Dendrit.Api.CalHydra.IPC.MessageCollectionChanged;
 
 namespace CalHydraConnect.Commands;
 

@@ -1,7 +1,7 @@
 using Autodesk.Revit.UI;
 using CalHydraConnect.QuickFixes;
 using CalHydraConnect.Transactions;
-using Talrovel.Ui.Messages.QuickFixes;
+using Dendrit.Ui.Messages.QuickFixes;
 
 namespace CalHydraConnect.QuickFixes
 {

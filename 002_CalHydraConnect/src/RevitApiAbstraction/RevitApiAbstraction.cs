@@ -47,7 +47,7 @@ namespace CalHydraConnect.RevitApiAbstraction
         /// </summary>
         public static long GetValue(this ElementId elementId)
         {
-            return elementId.Value;
+            return DimensioningService.RevitApiAbstraction.RevitApiAbstraction.GetValue(elementId);
         }
     }
 }

@@ -7,10 +7,10 @@ using CalHydraConnect.DimensioningService;
 using CalHydraConnect.Properties;
 using CalHydraConnect.Services.Dimensioning;
 using CallHydraConnect.UpwConverter;
-using Talrovel.Api.CalHydra;
-using Talrovel.Common.UI.Progress;
-using Talrovel.Common.Utilities.Progress;
-using Talrovel.Utils.Common.Messages;
+using Dendrit.Api.CalHydra;
+using Dendrit.Common.UI.Progress;
+using Dendrit.Common.Utilities.Progress;
+using Dendrit.Utils.Common.Messages;
 
 namespace CalHydraConnect.Services
 {
@@ -22,7 +22,7 @@ namespace CalHydraConnect.Services
     {
         public const string Import2RevitMessageCollectionId = "Import2Revit";
 
-        public Result Execute(UIApplication uiApplication, CalHydraClient calHydraClient)
+        public Result Execute(UIApplication uiApplication, CalHydraClient calHydraClient, HashSet<long> elementIdsToIgnore)
         {
             var trade = TradeSelector.Instance.ActiveTrade;
             var doc = uiApplication.ActiveUIDocument.Document;
@@ -55,8 +55,13 @@ namespace CalHydraConnect.Services
                 }
             }
 
-            // Only the piping systems of the active trade are handed to the transfer.
-            var pipingSystems = calHydraClient.TryGetPipingSystemConverterItems(doc, trade).Select(i => i.PipingSystem).ToArray();
+            // Only the piping systems of the active trade are handed to the transfer; a cancelled
+            // pipe-system dialog cancels the transfer.
+            var pipingSystems = calHydraClient.TryGetPipingSystemConverterItems(doc, trade)?.Select(i => i.PipingSystem).ToArray();
+            if (pipingSystems == null)
+            {
+                return Result.Cancelled;
+            }
 
             using (var progressDialog = new ProgressFactory(Ui.Properties.Resources.Import2RevitService_Execute_Übertragen___))
             {
@@ -77,8 +82,7 @@ namespace CalHydraConnect.Services
                 transferService.ProgressChanged += (s, e) => progressDialog.SetProgress(e);
                 try
                 {
-                    // An empty set is passed, so no element ids are handed in beforehand.
-                    transferService.TransferCalculationResultToRevit(new HashSet<long>());
+                    transferService.TransferCalculationResultToRevit(elementIdsToIgnore);
                 }
                 catch (ProgressAbortException)
                 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using CalHydraConnect.Commands;
 using CalHydraConnect.Extensions;
-using Talrovel.Ui.Wpf.Extensions;
 
 namespace CalHydraConnect.Services
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
-using Talrovel.Api.CalHydra;
+using Dendrit.Api.CalHydra;
 using CalHydraConnect.Ui.Controls.MainView;
 
 namespace CalHydraConnect.Services
