@@ -59,7 +59,10 @@ namespace Autodesk.Revit.UI
         public ControlledApplication ControlledApplication { get; }
 
         /// <summary>Host side: the registered panes, shown through UIApplication.GetDockablePane.</summary>
-        internal Dictionary<DockablePaneId, DockablePane> DockablePanes { get; } = new Dictionary<DockablePaneId, DockablePane>();
+        public Dictionary<DockablePaneId, DockablePane> DockablePanes { get; } = new Dictionary<DockablePaneId, DockablePane>();
+
+        /// <summary>Host side: the ribbon, its panels by tab name.</summary>
+        public IReadOnlyDictionary<string, List<RibbonPanel>> RibbonTabs => _panels;
 
         public event EventHandler<IdlingEventArgs> Idling;
 
