@@ -22,33 +22,8 @@ namespace Autodesk.Revit.ApplicationServices
         /// <summary>Host side: a document was opened.</summary>
         public void OpenDocument(Document document) => DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(document));
 
-        /// <summary>Host side: a document was saved, under a new path when one is given.</summary>
-        public void SaveDocument(Document document, string newPathName = null)
-        {
-            if (newPathName == null)
-            {
-                DocumentSaved?.Invoke(this, new DocumentSavedEventArgs(document));
-                return;
-            }
-
-            document.PathName = newPathName;
-            DocumentSavedAs?.Invoke(this, new DocumentSavedAsEventArgs(document));
-        }
-
-        /// <summary>Host side: synchronises a workshared document with its central model, reloading the latest state.</summary>
-        public void SynchronizeWithCentral(Document document)
-        {
-            DocumentSynchronizingWithCentral?.Invoke(this, new DocumentSynchronizingWithCentralEventArgs(document));
-            ReloadLatest(document);
-            DocumentSynchronizedWithCentral?.Invoke(this, new DocumentSynchronizedWithCentralEventArgs(document));
-        }
-
-        /// <summary>Host side: reloads the latest state of a workshared document.</summary>
-        public void ReloadLatest(Document document)
-        {
-            DocumentReloadingLatest?.Invoke(this, new DocumentReloadingLatestEventArgs(document));
-            DocumentReloadedLatest?.Invoke(this, new DocumentReloadedLatestEventArgs(document));
-        }
+        /// <summary>Host side: a document was saved.</summary>
+        public void SaveDocument(Document document) => DocumentSaved?.Invoke(this, new DocumentSavedEventArgs(document));
     }
 }
 

@@ -184,7 +184,6 @@ namespace Autodesk.Revit.DB
     {
         INVALID = -1,
         OST_Areas = -2003200,
-        OST_Rooms = -2000160,
         OST_PipeCurves = -2008044,
         OST_FlexPipeCurves = -2008050,
         OST_PipeFitting = -2008049,
@@ -192,9 +191,7 @@ namespace Autodesk.Revit.DB
         OST_PipeInsulations = -2008122,
         OST_PlumbingFixtures = -2001160,
         OST_MechanicalEquipment = -2001140,
-        OST_PipingSystem = -2008043,
         OST_PipeTags = -2008047,
-        OST_GenericAnnotation = -2000150,
     }
 
     public class Category
@@ -202,7 +199,6 @@ namespace Autodesk.Revit.DB
         private static readonly Dictionary<BuiltInCategory, Category> Categories = new Dictionary<BuiltInCategory, Category>
         {
             [BuiltInCategory.OST_Areas] = new Category("Flächen", BuiltInCategory.OST_Areas),
-            [BuiltInCategory.OST_Rooms] = new Category("Räume", BuiltInCategory.OST_Rooms),
             [BuiltInCategory.OST_PipeCurves] = new Category("Rohre", BuiltInCategory.OST_PipeCurves),
             [BuiltInCategory.OST_FlexPipeCurves] = new Category("Flexible Rohre", BuiltInCategory.OST_FlexPipeCurves),
             [BuiltInCategory.OST_PipeFitting] = new Category("Rohrformteile", BuiltInCategory.OST_PipeFitting),
@@ -210,9 +206,7 @@ namespace Autodesk.Revit.DB
             [BuiltInCategory.OST_PipeInsulations] = new Category("Rohrdämmungen", BuiltInCategory.OST_PipeInsulations),
             [BuiltInCategory.OST_PlumbingFixtures] = new Category("Sanitärinstallationen", BuiltInCategory.OST_PlumbingFixtures),
             [BuiltInCategory.OST_MechanicalEquipment] = new Category("HLS-Bauteile", BuiltInCategory.OST_MechanicalEquipment),
-            [BuiltInCategory.OST_PipingSystem] = new Category("Rohrsysteme", BuiltInCategory.OST_PipingSystem),
             [BuiltInCategory.OST_PipeTags] = new Category("Rohrbeschriftungen", BuiltInCategory.OST_PipeTags),
-            [BuiltInCategory.OST_GenericAnnotation] = new Category("Allgemeine Beschriftungen", BuiltInCategory.OST_GenericAnnotation),
         };
 
         private Category(string name, BuiltInCategory builtInCategory)

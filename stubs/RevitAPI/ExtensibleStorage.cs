@@ -76,8 +76,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public SchemaBuilder SetWriteAccessLevel(AccessLevel level) => this;
 
-        public Field AddSimpleField(string fieldName, Type valueType) => Add(new Field(fieldName, null, valueType));
-
         public Field AddMapField(string fieldName, Type keyType, Type valueType) => Add(new Field(fieldName, keyType, valueType));
 
         private Field Add(Field field)

@@ -60,8 +60,6 @@ namespace Autodesk.Revit.DB
             BasisZ = basisZ;
         }
 
-        public static Transform Identity => new Transform(XYZ.Zero, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
-
         public XYZ Origin { get; }
         public XYZ BasisX { get; }
         public XYZ BasisY { get; }

@@ -18,12 +18,8 @@ namespace Autodesk.Revit.DB
 
     public enum ConnectorType
     {
-        Invalid,
         End,
-        Curve,
-        Physical,
         Logical,
-        Reference,
         Surface,
     }
 
@@ -42,10 +38,8 @@ namespace Autodesk.Revit.DB
         Tee,
         Cross,
         Transition,
-        Union,
         Cap,
         MultiPort,
-        PipeFlange,
     }
 
     public class ConnectorSet : IEnumerable
@@ -81,7 +75,6 @@ namespace Autodesk.Revit.DB
             return connector;
         }
 
-        public Connector Lookup(int index) => Connectors.Cast<Connector>().FirstOrDefault(c => c.Id == index);
     }
 
     public class Connector
@@ -229,14 +222,9 @@ namespace Autodesk.Revit.DB
     public enum RoutingPreferenceRuleGroupType
     {
         Undefined,
-        Segments,
         Elbows,
         Junctions,
-        Crosses,
         Transitions,
-        Unions,
-        MechanicalJoints,
-        Caps,
     }
 
     public class RoutingPreferenceManager
@@ -270,7 +258,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId MEPPartId { get; }
         public string Description { get; }
-        public int NumberOfCriteria => _criteria.Count;
 
         public void AddCriterion(RoutingCriterionBase criterion) => _criteria.Add(criterion);
 
@@ -309,11 +296,6 @@ namespace Autodesk.Revit.DB.Plumbing
         Sanitary,
         Vent,
         Storm,
-        OtherPipe,
-        FireProtectWet,
-        FireProtectDry,
-        FireProtectPreaction,
-        FireProtectOther,
     }
 
     public class PipingSystem : MEPSystem

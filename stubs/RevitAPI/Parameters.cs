@@ -22,13 +22,6 @@ namespace Autodesk.Revit.DB
         RBS_PIPE_DIAMETER_PARAM = -1140228,
         CONNECTOR_DIAMETER = -1140236,
         CONNECTOR_RADIUS = -1140237,
-        RBS_REFERENCE_INSULATION_THICKNESS = -1140407,
-        RBS_REFERENCE_INSULATION_TYPE = -1140408,
-        ALL_MODEL_INSTANCE_COMMENTS = -1010106,
-        ALL_MODEL_MARK = -1001203,
-        ROOM_NUMBER = -1006901,
-        ROOM_NAME = -1006900,
-        ROOM_AREA = -1006902,
     }
 
     public abstract class Definition
@@ -47,16 +40,6 @@ namespace Autodesk.Revit.DB
         }
 
         public BuiltInParameter BuiltInParameter { get; }
-    }
-
-    /// <summary>A shared parameter definition.</summary>
-    public class ExternalDefinition : Definition
-    {
-        public ExternalDefinition(string name) : base(name)
-        {
-        }
-
-        public Guid GUID { get; } = Guid.NewGuid();
     }
 
     /// <summary>Host side: a parameter holds its value; typed setters refuse values of another storage type.</summary>
@@ -192,10 +175,6 @@ namespace Autodesk.Revit.DB
     {
     }
 
-    public class TypeBinding : ElementBinding
-    {
-    }
-
     /// <summary>The project parameters of a document and the categories they are bound to.</summary>
     public class BindingMap
     {
@@ -209,7 +188,5 @@ namespace Autodesk.Revit.DB
             _bindings.Add(definition, binding);
             return true;
         }
-
-        public int Size => _bindings.Count;
     }
 }

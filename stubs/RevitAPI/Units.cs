@@ -42,7 +42,6 @@ namespace Autodesk.Revit.DB
         private static ForgeTypeId U(string name, string symbol, double toSi, int lengthExponent, double offset = 0d)
             => new ForgeTypeId("autodesk.unit.unit:" + name + "-1.0.1", symbol, toSi, lengthExponent, offset);
 
-        public static ForgeTypeId Feet { get; } = U("feet", "ft", 0.3048, 1);
         public static ForgeTypeId Meters { get; } = U("meters", "m", 1, 1);
         public static ForgeTypeId Centimeters { get; } = U("centimeters", "cm", 0.01, 1);
         public static ForgeTypeId Millimeters { get; } = U("millimeters", "mm", 0.001, 1);
