@@ -62,8 +62,8 @@ namespace CalHydraConnect.Views.MainView
             var results = _mainCtrl.ReDimensioningCtrl;
             results.SyncSectionsUiCommand = Command(RefreshResults);
             results.ShowSelectionsUiCommand = Command(app => ShowElements(app, SelectedResults().SelectMany(r => r.ElementIds)));
-            results.RedimSelectionsUiCommand = Command(app => Import2Revit(app, results.AvailableReDimItems.SelectMany(r => r.ElementIds)
-                .Except(SelectedResults().SelectMany(r => r.ElementIds)).ToHashSet()));
+            results.RedimSelectionsUiCommand = Command(app => Import2Revit(app, (results.AvailableReDimItems ?? new List<RedimItemViewModel>())
+                .SelectMany(r => r.ElementIds).Except(SelectedResults().SelectMany(r => r.ElementIds)).ToHashSet()));
             results.SelectionsToCheckboxUiCommand = Command(app =>
             {
                 var selection = app.ActiveUIDocument.Selection.GetElementIds().Select(id => id.Value).ToHashSet();
