@@ -55,7 +55,8 @@ namespace CalHydraConnect.DimensioningService.ReplacementServices
         public FamilyInfo[] LoadRequiredFamilies()
         {
             var result = new List<FamilyInfo>();
-            foreach (var articleNumber in GetAccessories().Select(a => a.ArticleNumber).Distinct())
+            var accessories = GetAccessories();
+            foreach (var articleNumber in accessories.Select(a => a.ArticleNumber).Distinct())
             {
                 var familySymbol = FindFamilySymbol(articleNumber);
                 var familyFile = familySymbol == null ? FindFamilyFile(articleNumber) : null;
@@ -75,7 +76,7 @@ namespace CalHydraConnect.DimensioningService.ReplacementServices
                 {
                     _messageCollection.Add(new Message(MessageSeverity.Warning,
                         $"Für den Artikel '{articleNumber}' wurde keine Familie gefunden.",
-                        GetAccessories().Where(a => a.ArticleNumber == articleNumber).Select(a => a.FamilyInstance.Id.ToString())));
+                        accessories.Where(a => a.ArticleNumber == articleNumber).Select(a => a.FamilyInstance.Id.ToString())));
                     continue;
                 }
 
