@@ -1,7 +1,10 @@
 // Stand-in for Autodesk's Revit UI API (RevitAPIUI.dll): the running host and its open document
 // (see TaskDialog.cs). The host sets the active document; selection and zoom are kept as state.
+// A drag drops at once, and only once per press of the left mouse button: Revit's drag is modal,
+// so the later mouse moves of the same press never reach the add-in there.
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Input;
 using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI
@@ -9,6 +12,7 @@ namespace Autodesk.Revit.UI
     public class UIApplication
     {
         private readonly UIControlledApplication _controlledApplication;
+        private bool _dropped;
 
         public UIApplication()
         {
@@ -21,8 +25,29 @@ namespace Autodesk.Revit.UI
 
         public DockablePane GetDockablePane(DockablePaneId id) => _controlledApplication.DockablePanes[id];
 
-        /// <summary>The host lets the user drop the data into the active view, where the handler takes it.</summary>
-        public void DoDragDrop(object data, IDropHandler handler) => handler.Execute(ActiveUIDocument, data);
+        /// <summary>
+        /// The host lets the user drop the data into the active view, where the handler takes it.
+        /// Further calls are ignored until the left mouse button is released (or pressed again,
+        /// when it was released outside the host's windows).
+        /// </summary>
+        public void DoDragDrop(object data, IDropHandler handler)
+        {
+            if (_dropped)
+                return;
+
+            _dropped = true;
+            void OnInput(object sender, ProcessInputEventArgs e)
+            {
+                if (e.StagingItem.Input is MouseButtonEventArgs { ChangedButton: MouseButton.Left })
+                {
+                    _dropped = false;
+                    InputManager.Current.PostProcessInput -= OnInput;
+                }
+            }
+
+            InputManager.Current.PostProcessInput += OnInput;
+            handler.Execute(ActiveUIDocument, data);
+        }
     }
 
     public class UIDocument
