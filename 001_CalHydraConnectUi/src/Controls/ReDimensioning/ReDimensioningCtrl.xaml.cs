@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
 
@@ -59,9 +60,11 @@ namespace CalHydraConnect.Ui.Controls.ReDimensioning
         {
             InitializeComponent();
 
-            // Only RefreshRedimItems is watched. Any change of its value, true or false, pushes
-            // the items' IsSelected flags into the grid. Setting the same value again raises
-            // nothing.
+            // Any change of RefreshRedimItems, true or false, filters the grid anew and pushes the
+            // items' IsSelected flags into it. Setting the same value again raises nothing. The
+            // filter also follows new items and the two show-only switches.
+            foreach (var property in new[] { AvailableReDimItemsProperty, ShowOnlyUnequalProperty, ShowOnlySelectedProperty, RefreshRedimItemsProperty })
+                DependencyPropertyDescriptor.FromProperty(property, typeof(ReDimensioningCtrl)).AddValueChanged(this, FilterPropertyChanged);
             DependencyPropertyDescriptor.FromProperty(RefreshRedimItemsProperty, typeof(ReDimensioningCtrl)).AddValueChanged(this, ReDimensioningPropertyChanged);
         }
 
@@ -118,6 +121,20 @@ namespace CalHydraConnect.Ui.Controls.ReDimensioning
         private void ReDimensioningPropertyChanged(object sender, EventArgs e)
         {
             UpdateSelectedItemsOfView();
+        }
+
+        /// <summary>
+        /// The grid shows the items whose sizes differ when ShowOnlyUnequal is set, the selected
+        /// ones when ShowOnlySelected is set, those meeting both when both are set, else all.
+        /// </summary>
+        private void FilterPropertyChanged(object sender, EventArgs e)
+        {
+            if (AvailableReDimItems == null)
+                return;
+
+            CollectionViewSource.GetDefaultView(AvailableReDimItems).Filter = item => item is RedimItemViewModel dimItem
+                && (!ShowOnlyUnequal || dimItem.StatusColor != StatusColor.Equal)
+                && (!ShowOnlySelected || dimItem.IsSelected);
         }
 
         /// <summary>

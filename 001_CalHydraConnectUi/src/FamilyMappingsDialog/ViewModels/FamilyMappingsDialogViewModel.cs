@@ -213,11 +213,9 @@ namespace CalHydraConnect.Ui.FamilyMappingsDialog.ViewModels
                     // A null load result is treated as an empty mapping set, which leaves every
                     // row without a component.
                     Services.FamilyMappings.Contract.FamilyMapping[] mappings = FamilyMappingsSerializer.LoadFromFile(fileDialog.FileName) ?? Array.Empty<FamilyMapping>();
-                    // Raised before the rows are rebuilt so the view can detach from the old items
-                    // first.
-                    RequestRebind?.Invoke();
                     CreateItems(mappings);
-                    OnPropertyChanged(nameof(MappingRowViewModel));
+                    // Raised after the rows are rebuilt, so that the view rebinds to the new rows.
+                    RequestRebind?.Invoke();
                 }
             }
         }

@@ -62,12 +62,20 @@ namespace CalHydraConnect.Views.MainView
             var results = _mainCtrl.ReDimensioningCtrl;
             results.SyncSectionsUiCommand = Command(RefreshResults);
             results.ShowSelectionsUiCommand = Command(app => ShowElements(app, SelectedResults().SelectMany(r => r.ElementIds)));
-            results.RedimSelectionsUiCommand = Command(app => Import2Revit(app, (results.AvailableReDimItems ?? new List<RedimItemViewModel>())
-                .SelectMany(r => r.ElementIds).Except(SelectedResults().SelectMany(r => r.ElementIds)).ToHashSet()));
+            // Before the first results nothing is selected, so there is nothing to adjust or mark.
+            results.RedimSelectionsUiCommand = Command(app =>
+            {
+                if (results.AvailableReDimItems == null)
+                    return;
+                Import2Revit(app, results.AvailableReDimItems.SelectMany(r => r.ElementIds)
+                    .Except(SelectedResults().SelectMany(r => r.ElementIds)).ToHashSet());
+            });
             results.SelectionsToCheckboxUiCommand = Command(app =>
             {
+                if (results.AvailableReDimItems == null)
+                    return;
                 var selection = app.ActiveUIDocument.Selection.GetElementIds().Select(id => id.Value).ToHashSet();
-                results.AvailableReDimItems?.ForEach(r => r.IsSelected = r.ElementIds.Overlaps(selection));
+                results.AvailableReDimItems.ForEach(r => r.IsSelected = r.ElementIds.Overlaps(selection));
                 results.RefreshRedimItems = !results.RefreshRedimItems;
             });
 
