@@ -63,9 +63,9 @@ namespace CalHydraConnect.Ui.Controls.ReDimensioning
             // Any change of RefreshRedimItems, true or false, filters the grid anew and pushes the
             // items' IsSelected flags into it. Setting the same value again raises nothing. The
             // filter also follows new items and the two show-only switches.
-            foreach (var property in new[] { AvailableReDimItemsProperty, ShowOnlyUnequalProperty, ShowOnlySelectedProperty, RefreshRedimItemsProperty })
-                DependencyPropertyDescriptor.FromProperty(property, typeof(ReDimensioningCtrl)).AddValueChanged(this, FilterPropertyChanged);
             DependencyPropertyDescriptor.FromProperty(RefreshRedimItemsProperty, typeof(ReDimensioningCtrl)).AddValueChanged(this, ReDimensioningPropertyChanged);
+            foreach (var property in new[] { AvailableReDimItemsProperty, ShowOnlyUnequalProperty, ShowOnlySelectedProperty })
+                DependencyPropertyDescriptor.FromProperty(property, typeof(ReDimensioningCtrl)).AddValueChanged(this, FilterPropertyChanged);
         }
 
         public bool ShowOnlyUnequal
@@ -120,6 +120,7 @@ namespace CalHydraConnect.Ui.Controls.ReDimensioning
 
         private void ReDimensioningPropertyChanged(object sender, EventArgs e)
         {
+            FilterPropertyChanged(sender, e);
             UpdateSelectedItemsOfView();
         }
 
