@@ -231,7 +231,7 @@ namespace CalHydraConnect.DimensioningService
         {
             // Each pass runs in its own sub-transaction inside the main one, so an exception
             // undoes just this pass before being rethrown to the outer rollback.
-            var subTransaction = new SubTransaction(doc);
+            using var subTransaction = new SubTransaction(doc);
             subTransaction.Start();
             try
             {
@@ -247,14 +247,14 @@ namespace CalHydraConnect.DimensioningService
 
                     foreach (var dimensioningService in dimensioningServices)
                     {
-                        // A handler is added per piping system to the same service instances, so
-                        // handlers accumulate; with three systems the third pass raises the event
-                        // three times per change, each updating a different system's progress.
-                        dimensioningService.ProgressChanged += (s, e) =>
+                        // The handler reports to this system's progress and is removed again after
+                        // the service ran, so the next system does not add a second one.
+                        EventHandler<ProgressEventArgs> progressHandler = (s, e) =>
                         {
                             tradePipingSystemProgress.SetSubProgress(e);
                             ProgressChanged?.Invoke(this, parentProgress);
                         };
+                        dimensioningService.ProgressChanged += progressHandler;
 
                         // All services run for every system even after one fails; result only
                         // records that some call returned false.
@@ -262,6 +262,8 @@ namespace CalHydraConnect.DimensioningService
                         {
                             result = false;
                         }
+
+                        dimensioningService.ProgressChanged -= progressHandler;
                     }
                 }
 

@@ -180,7 +180,7 @@ public class UnitsConversionService
                     case StorageType.Integer:
                         return revitParameter.AsInteger();
                     case StorageType.String:
-                        return revitParameter.ToString();
+                        return revitParameter.AsString();
                     default:
                         return null;
                 }
