@@ -144,14 +144,14 @@ namespace CalHydraConnect
         public event MessageCollectionChangedHandler MessageCollectionChanged;
 
         /// <summary>
-        /// Returns null once ShutdownAllClients has run. For a family document, GetInstance returns
-        /// null and the OpenProject call below throws.
+        /// Returns null once ShutdownAllClients has run, and for a family document, which gets no
+        /// client from GetInstance.
         /// </summary>
         public static CalHydraClient CreateCalHydraClient(Document document, string revitProjectFileName)
         {
             if (_isShuttingDown) { return null; }
             var client = GetInstance(document);
-            client.OpenProject(document, revitProjectFileName);
+            client?.OpenProject(document, revitProjectFileName);
             return client;
         }
 
@@ -312,7 +312,9 @@ namespace CalHydraConnect
             }
             else if (!string.IsNullOrEmpty(ex.FileName))
             {
-                var failingAssemblyName = Path.GetFileName(ex.FileName);
+                // The file name may be a display name with version and key; its first part is the
+                // assembly's short name.
+                var failingAssemblyName = Path.GetFileName(ex.FileName).Split(',')[0];
                 foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
                 {
                     var asmName = asm.GetName().Name;
@@ -389,7 +391,7 @@ namespace CalHydraConnect
 
             var unitsConversionService = new UnitsConversionService();
             var revitAreasInRooms = AreaService.GetAllRevitAreas(document, trade);
-            var areaMapping = _commonMapping.AreaMapping;
+            var areaMapping = _commonMapping is null ? AreaMapping.CreateDefault() : _commonMapping.AreaMapping;
             var upwRooms = UpwRoomBuilder.BuildUpwRooms(revitAreasInRooms, areaMapping);
             var upwDocument = upwConverter.GetUpwDocument(document, pipingSystemConverterItems, upwRooms, trade, selectedRoomImportMode);
             if (upwDocument == null)
@@ -578,7 +580,7 @@ namespace CalHydraConnect
                 var xmlDoc = objSerializer.SerializeObjectToXmlDocument(_pipeSystemMapping);
                 CalHydraConnect.Services.Persistence.RevitPersistence.SaveXmlDoc(revitDoc, PipeSystemMappingExtension, xmlDoc);
             }
-            catch (Exception) { return; }
+            catch (Exception ex) { ShowSavingError(ex); return; }
             
             // delete the file in order to avoid loading it
             if (File.Exists(PipeSystemConfigPath))
@@ -598,7 +600,7 @@ namespace CalHydraConnect
                 var xmlDoc = objSerializer.SerializeObjectToXmlDocument(_commonMapping);
                 CalHydraConnect.Services.Persistence.RevitPersistence.SaveXmlDoc(revitDoc, CommonMappingExtension, xmlDoc);
             }
-            catch (Exception) { return; }
+            catch (Exception ex) { ShowSavingError(ex); return; }
  
             // delete the file in order to avoid loading it
             if (File.Exists(CommonMappingConfigPath))
@@ -618,13 +620,18 @@ namespace CalHydraConnect
                 var xmlDoc = objSerializer.SerializeObjectToXmlDocument(familyMappings);
                 CalHydraConnect.Services.Persistence.RevitPersistence.SaveXmlDoc(revitDoc, ComponentsMappingExtension, xmlDoc);
             }
-            catch (Exception) { return; }
+            catch (Exception ex) { ShowSavingError(ex); return; }
 
             // delete the file in order to avoid loading it
             if (File.Exists(ComponentsMappingPath))
             {
                 File.Delete(ComponentsMappingPath);
             }
+        }
+
+        private static void ShowSavingError(Exception ex)
+        {
+            MessageBox.Show(Properties.Resources.CC_Fehler_Prefix + Properties.Resources.CC_Fehler_beim_Speichern_der_Daten + ":\r\n" + ex, Properties.Resources.CC_Fehler_Dialog_Titel, MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         public void Show()
@@ -692,7 +699,7 @@ namespace CalHydraConnect
 
 
         /// <summary>
-        /// Always returns true. Without a common mapping the dialog result is discarded.
+        /// Always returns true. Without a common mapping the dialog result becomes a new one.
         /// </summary>
         public bool ShowAreaMappingDialog(Document document, CalHydraTrade calHydraTrade)
         {
@@ -703,6 +710,10 @@ namespace CalHydraConnect
             if (_commonMapping != null)
             {
                 _commonMapping.AreaMapping = newAreaMapping;
+            }
+            else
+            {
+                _commonMapping = new CommonMapping(newAreaMapping);
             }
 
             return true;
@@ -991,10 +1002,9 @@ namespace CalHydraConnect
                 }
             }
 
-            // After an exception this returns true whenever CalHydra is running. So true means
-            // "CalHydra is available", not "the action succeeded". Callers such as Show act on the
-            // result only in that sense.
-            return _calHydraApplication != null;
+            // True means that the action ran; a failed start, project opening or action gives
+            // false.
+            return false;
         }
 
         private string TryGetPreviousVersionDir()

@@ -25,21 +25,22 @@ namespace CalHydraConnect
             var mappings = ParameterMappingPersistence.LoadParameterMappingsFromDirectory<ParameterMappingSetting>(revitProjectDir);
             if (!mappings.Any())
             {
-                // File.Copy throws if a target file already exists, so this only runs when the
-                // project folder yielded no mappings.
+                // Runs only when the project folder yielded no mappings; files of the same name
+                // there are kept.
                 CopyDefaultParameterMapping(revitProjectDir);
                 mappings = ParameterMappingPersistence.LoadParameterMappingsFromDirectory<ParameterMappingSetting>(revitProjectDir);
             }
 
             // The user and default folders are only tried when the project folder is still empty
-            // after copying.
+            // after copying; the default folder also when there is no user folder.
             if (!mappings.Any() && !string.IsNullOrEmpty(userDirectory))
             {
                 mappings = ParameterMappingPersistence.LoadParameterMappingsFromDirectory<ParameterMappingSetting>(userDirectory);
-                if (!mappings.Any() && !string.IsNullOrEmpty(defaultDirectory))
-                {
-                    mappings = ParameterMappingPersistence.LoadParameterMappingsFromDirectory<ParameterMappingSetting>(defaultDirectory);
-                }
+            }
+
+            if (!mappings.Any() && !string.IsNullOrEmpty(defaultDirectory))
+            {
+                mappings = ParameterMappingPersistence.LoadParameterMappingsFromDirectory<ParameterMappingSetting>(defaultDirectory);
             }
 
             return new ParameterMappingConfiguration(mappings);
@@ -54,7 +55,10 @@ namespace CalHydraConnect
             {
                 var fileName = Path.GetFileName(sourceFile);
                 var targetFile = Path.Combine(revitProjectDir, fileName);
-                File.Copy(sourceFile, targetFile);
+                if (!File.Exists(targetFile))
+                {
+                    File.Copy(sourceFile, targetFile);
+                }
             }
         }
 

@@ -51,6 +51,7 @@ namespace Autodesk.Revit.DB
         public Document Document { get; }
         public ElementId Id { get; }
         public string UniqueId { get; }
+        public bool IsValidObject => Document.GetElement(Id) == this;
         public virtual string Name { get => _name; set => _name = value; }
         public virtual Category Category { get; set; }
         public Location Location { get; set; }

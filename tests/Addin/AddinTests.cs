@@ -76,6 +76,18 @@ namespace CalHydraConnect.Tests.Addin
             Assert.True(after[0].IsConnectedTo(TestModel.Connectors(m.P3)[0]));
             Assert.True(after[1].IsConnectedTo(TestModel.Connectors(m.P2)[1]));
             Assert.True(after[0].Origin.IsAlmostEqualTo(before[1], 1e-9) && after[1].Origin.IsAlmostEqualTo(before[0], 1e-9));
+
+            // The transition's connectors lie along its own Y axis; an instance without MEP model has none.
+            Assert.True(MepModelFlipService.TryFlipElement(m.Document, m.Transition));
+            Assert.True(TestModel.Connectors(m.Transition)[0].IsConnectedTo(TestModel.Connectors(m.P4)[0]));
+            Assert.True(TestModel.Connectors(m.Transition)[1].IsConnectedTo(TestModel.Connectors(m.P3)[1]));
+            Assert.False(MepModelFlipService.TryFlipElement(m.Document, new FamilyInstance(m.Valve.Symbol, XYZ.Zero)));
+        }
+
+        [Fact]
+        public void FamilyDocumentsGetNoClient()
+        {
+            Assert.Null(CalHydraClient.CreateCalHydraClient(new Document(@"C:\Familien\Ventil.rfa", true), @"C:\Familien\Ventil.rfa"));
         }
 
         [Fact]

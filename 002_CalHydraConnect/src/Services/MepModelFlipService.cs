@@ -26,9 +26,13 @@ namespace CalHydraConnect.Services
                 return false;
             }
 
-            // A family instance without an MEP model makes this line throw instead of returning
-            // false.
+            // A family instance without an MEP model has no connectors to flip.
             var mepModel = familyInstance.MEPModel;
+            if (mepModel?.ConnectorManager == null)
+            {
+                return false;
+            }
+
             var transform = familyInstance.GetTransform();
             var connectorInfos = CreateConnectorInfos(mepModel.ConnectorManager.Connectors);
             // Only elements with exactly two connected physical connectors are flipped; anything
@@ -86,8 +90,12 @@ namespace CalHydraConnect.Services
             var line = Line.CreateBound(conn0.Origin, conn1.Origin);
             var halfway = line.Evaluate(0.5, true);
             // Gives a direction perpendicular to both the connector line and the element's Y axis;
-            // it is zero if the connector line runs along that axis.
+            // if the connector line runs along that axis, the X axis is taken instead.
             var crossLine = line.Direction.Normalize().CrossProduct(transform.BasisY);
+            if (crossLine.IsAlmostEqualTo(XYZ.Zero))
+            {
+                crossLine = line.Direction.Normalize().CrossProduct(transform.BasisX);
+            }
             //Model universe
             var crossPoint = halfway + crossLine;
 

@@ -114,14 +114,15 @@ namespace CalHydraConnect.Services
 
         /// <summary>
         /// Compares ids by position, so the same elements in a different order count as a change;
-        /// the caller ensures the lengths match.
+        /// the caller ensures the lengths match. A kept element that is no longer valid, as after
+        /// an undo or redo, counts as a change too.
         /// </summary>
         private bool SelectionHasChanged(IEnumerable<Element> selected)
         {
             int i = 0;
             foreach(Element element in selected)
             {
-                if (_lastSelIds[i] != element.Id.GetValue())
+                if (_lastSelIds[i] != element.Id.GetValue() || !_selectedElements[i].IsValidObject)
                 {
                     return true;
                 }
