@@ -76,8 +76,9 @@ namespace CalHydraConnect.Ui.FamilyMappingsDialog.ViewModels
             // component connection, so it remains available.
             if (string.IsNullOrEmpty(idOfSelectedFamily))
             {
-                // flip current selected
-                this.ConnectionMappings.Add(new ConnectionMappingItem(currentRow.FamilyConnection, null));
+                // flip current selected; a row without a family connection has nothing to park
+                if (currentRow.FamilyConnection != null)
+                    this.ConnectionMappings.Add(new ConnectionMappingItem(currentRow.FamilyConnection, null));
                 currentRow.FamilyConnection = null;
             }
             else if (currentRow.FamilyConnection?.Id != idOfSelectedFamily)

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Threading;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using CalHydraConnect.Ui.FamilyMappingsDialog.ViewModels;
@@ -15,7 +16,8 @@ namespace CalHydraConnect.Ui.FamilyMappingsDialog.Views
     public partial class ConnectionMappingControl
     {
         /// <summary>
-        /// Set when a combo box loads and cleared when its data context changes. Selection changes
+        /// Set when a combo box loads and cleared when its data context changes, then set again once
+        /// the rebinding is done, since a recycled combo box does not load again. Selection changes
         /// raised while a cell is being rebound are therefore ignored. One flag is shared by all
         /// combo boxes in the grid.
         /// </summary>
@@ -54,6 +56,7 @@ namespace CalHydraConnect.Ui.FamilyMappingsDialog.Views
         private void RadComboBox_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             _isLoaded = false;
+            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new System.Action(() => _isLoaded = true));
         }
 
         private void Control_GotFocus(object sender, RoutedEventArgs e)

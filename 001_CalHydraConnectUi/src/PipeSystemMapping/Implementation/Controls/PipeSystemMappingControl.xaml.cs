@@ -120,21 +120,20 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls {
                     var newIndex = indicationDetails.DropIndex >= _destinationItems.Count ? _destinationItems.Count : indicationDetails.DropIndex < 0 ? 0 : indicationDetails.DropIndex;
                     var mediumMappingAsList = mediumMapping as IList;
                     // Copied to an array because the payload is the live SelectedItems collection,
-                    // which may change while items move.
-                    var mediumMappingArray = mediumMappingAsList.Cast<PipingSystemStoreItem>().ToArray();
+                    // which may change while items move; folders and media in it are skipped.
+                    var mediumMappingArray = mediumMappingAsList.OfType<PipingSystemStoreItem>().ToArray();
                     foreach (var store in mediumMappingArray) {
                         // Each item is inserted at the same index, so several dragged items end up
                         // in reverse order.
                         _destinationItems.Insert(newIndex, store);
-                        ViewModel.PipingSystemsStore.Remove(store);
                         // Takes the item off whichever medium held it before, so a system belongs
-                        // to one medium at a time.
+                        // to one medium at a time. The store keeps every system; a system is
+                        // available while no medium holds it.
                         foreach (var dmllm in ViewModel.AvailableDendritLayers) {
                             if (dmllm.PipingSystems.Contains(store)) {
                                 dmllm.PipingSystems.Remove(store);
                                 if (!_destinationItems.Contains(store)) {
                                     _destinationItems.Insert(newIndex, store);
-                                    ViewModel.PipingSystemsStore.Add(store);
                                 }
                             }
                         }

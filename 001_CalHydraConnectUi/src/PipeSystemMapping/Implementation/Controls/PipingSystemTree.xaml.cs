@@ -202,7 +202,7 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls
 
             PipeSystemMappingViewModel? viewModel = (PipeSystemMappingViewModel?)DataContext;
             IList cls = (IList)currentPipingSystem;
-            PipingSystemStoreItem[] toMove = cls.Cast<PipingSystemStoreItem>().ToArray();
+            PipingSystemStoreItem[] toMove = cls.OfType<PipingSystemStoreItem>().ToArray();
             foreach (PipingSystemStoreItem pssi in toMove)
             {
                 // Only layers of the currently selected trade are searched.

@@ -23,7 +23,7 @@ public partial class PipeTypesControl {
     /// </summary>
     public static string ParameterMappingsFolder = "ParameterTemplates";
     public static readonly DependencyProperty EditLabelTemplateUiCommandProperty = DependencyProperty.Register(
-        "EditLabelTemplateUiCommand", typeof(ICommand), typeof(LabelingCtrl), new PropertyMetadata(default(ICommand)));
+        "EditLabelTemplateUiCommand", typeof(ICommand), typeof(PipeTypesControl), new PropertyMetadata(default(ICommand)));
 
     public PipeTypesControl() {
         InitializeComponent();
