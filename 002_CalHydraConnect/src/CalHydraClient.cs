@@ -580,7 +580,7 @@ namespace CalHydraConnect
                 var xmlDoc = objSerializer.SerializeObjectToXmlDocument(_pipeSystemMapping);
                 CalHydraConnect.Services.Persistence.RevitPersistence.SaveXmlDoc(revitDoc, PipeSystemMappingExtension, xmlDoc);
             }
-            catch (Exception ex) { ShowSavingError(ex); return; }
+            catch (Exception ex) { ShowError(Properties.Resources.CC_Fehler_beim_Speichern_der_Daten, ex); return; }
             
             // delete the file in order to avoid loading it
             if (File.Exists(PipeSystemConfigPath))
@@ -600,7 +600,7 @@ namespace CalHydraConnect
                 var xmlDoc = objSerializer.SerializeObjectToXmlDocument(_commonMapping);
                 CalHydraConnect.Services.Persistence.RevitPersistence.SaveXmlDoc(revitDoc, CommonMappingExtension, xmlDoc);
             }
-            catch (Exception ex) { ShowSavingError(ex); return; }
+            catch (Exception ex) { ShowError(Properties.Resources.CC_Fehler_beim_Speichern_der_Daten, ex); return; }
  
             // delete the file in order to avoid loading it
             if (File.Exists(CommonMappingConfigPath))
@@ -620,7 +620,7 @@ namespace CalHydraConnect
                 var xmlDoc = objSerializer.SerializeObjectToXmlDocument(familyMappings);
                 CalHydraConnect.Services.Persistence.RevitPersistence.SaveXmlDoc(revitDoc, ComponentsMappingExtension, xmlDoc);
             }
-            catch (Exception ex) { ShowSavingError(ex); return; }
+            catch (Exception ex) { ShowError(Properties.Resources.CC_Fehler_beim_Speichern_der_Daten, ex); return; }
 
             // delete the file in order to avoid loading it
             if (File.Exists(ComponentsMappingPath))
@@ -629,9 +629,9 @@ namespace CalHydraConnect
             }
         }
 
-        private static void ShowSavingError(Exception ex)
+        private static void ShowError(string actionsName, Exception ex)
         {
-            MessageBox.Show(Properties.Resources.CC_Fehler_Prefix + Properties.Resources.CC_Fehler_beim_Speichern_der_Daten + ":\r\n" + ex, Properties.Resources.CC_Fehler_Dialog_Titel, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(Properties.Resources.CC_Fehler_Prefix + actionsName + ":\r\n" + ex, Properties.Resources.CC_Fehler_Dialog_Titel, MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         public void Show()
@@ -998,7 +998,7 @@ namespace CalHydraConnect
             {
                 if (actionsName != null)
                 {
-                    MessageBox.Show(Properties.Resources.CC_Fehler_Prefix + actionsName + ":\r\n" + ex, Properties.Resources.CC_Fehler_Dialog_Titel, MessageBoxButton.OK, MessageBoxImage.Error);
+                    ShowError(actionsName, ex);
                 }
             }
 

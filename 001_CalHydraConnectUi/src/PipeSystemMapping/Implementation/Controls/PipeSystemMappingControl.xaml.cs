@@ -141,7 +141,7 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls {
 
                     var search = ViewModel.SearchPattern;
                     // Setting a different value and then the old one forces the search filter to
-                    // rerun over the changed store.
+                    // rerun over the changed media.
                     ViewModel.SearchPattern = "*";
                     ViewModel.SearchPattern = search;
                 }
