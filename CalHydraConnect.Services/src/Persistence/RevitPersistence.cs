@@ -37,7 +37,7 @@ namespace CalHydraConnect.Services.Persistence
                 // Get the entity
                 Entity entity = dataStorage.GetEntity(schema);
 
-                Field xmlDocumentsField = schema.GetField("XmlDocuments");
+                Field xmlDocumentsField = schema.GetField(RevitXmlSchema.MapFieldId);
                 // A null map is replaced by an empty one so the first key can still be added.
                 var xmlDocuments = entity.Get<IDictionary<string, string>>(xmlDocumentsField) ?? new Dictionary<string, string>();
 
@@ -67,7 +67,7 @@ namespace CalHydraConnect.Services.Persistence
             }
 
             Entity entity = dataStorage.GetEntity(schema);
-            Field xmlDocumentsField = schema.GetField("XmlDocuments");
+            Field xmlDocumentsField = schema.GetField(RevitXmlSchema.MapFieldId);
             var xmlDocumentsMap = entity.Get<IDictionary<string, string>>(xmlDocumentsField);
 
             return xmlDocumentsMap != null && xmlDocumentsMap.ContainsKey(key);
@@ -89,7 +89,7 @@ namespace CalHydraConnect.Services.Persistence
                 return null;
             }
 
-            Field xmlDocumentsField = schema.GetField("XmlDocuments");
+            Field xmlDocumentsField = schema.GetField(RevitXmlSchema.MapFieldId);
             var xmlDocumentsMap = entity.Get<IDictionary<string, string>>(xmlDocumentsField);
             if (xmlDocumentsMap == null || !xmlDocumentsMap.TryGetValue(key, out string xml))
             {

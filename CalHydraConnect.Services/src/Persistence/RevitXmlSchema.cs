@@ -32,8 +32,7 @@ namespace CalHydraConnect.Services.Persistence
             b.SetReadAccessLevel(AccessLevel.Public);
             b.SetWriteAccessLevel(AccessLevel.Public);
 
-            // String-to-string map: key to the OuterXml of one document. RevitPersistence looks
-            // this field up by its literal name, so it must stay in sync with MapFieldId.
+            // String-to-string map: key to the OuterXml of one document.
             b.AddMapField(MapFieldId, typeof(string), typeof(string));
 
             return b.Finish();

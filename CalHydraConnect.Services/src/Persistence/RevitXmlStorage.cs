@@ -35,7 +35,7 @@ namespace CalHydraConnect.Services.Persistence
             Entity entity = new Entity(schema);
 
             IDictionary<string, string> map1 = new Dictionary<string, string>();
-            entity.Set(schema.GetField("XmlDocuments"), map1);
+            entity.Set(schema.GetField(RevitXmlSchema.MapFieldId), map1);
 
             ds.SetEntity(entity);
             return ds;
