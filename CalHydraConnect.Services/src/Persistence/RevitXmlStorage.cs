@@ -15,11 +15,10 @@ namespace CalHydraConnect.Services.Persistence
         {
             Schema schema = RevitXmlSchema.GetSchema();
 
-            DataStorage dataStorage = new FilteredElementCollector(doc)
+            return new FilteredElementCollector(doc)
                 .OfClass(typeof(DataStorage))
                 .Cast<DataStorage>()
                 .FirstOrDefault(ds => ds.GetEntity(schema).IsValid());
-            return dataStorage;
         }
 
         /// <summary>
