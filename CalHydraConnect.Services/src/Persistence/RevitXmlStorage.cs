@@ -33,8 +33,8 @@ namespace CalHydraConnect.Services.Persistence
 
             Entity entity = new Entity(schema);
 
-            IDictionary<string, string> map1 = new Dictionary<string, string>();
-            entity.Set(schema.GetField(RevitXmlSchema.MapFieldId), map1);
+            IDictionary<string, string> xmlDocuments = new Dictionary<string, string>();
+            entity.Set(schema.GetField(RevitXmlSchema.MapFieldId), xmlDocuments);
 
             ds.SetEntity(entity);
             return ds;
