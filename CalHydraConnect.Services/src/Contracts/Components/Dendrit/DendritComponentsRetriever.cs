@@ -75,13 +75,13 @@ namespace CalHydraConnect.Services.Contracts.Components.Dendrit
         public IReadOnlyDictionary<string, DendritComponent> GetComponents(CalHydraTrade trade)
         {
 
-            if (!_tradeComponents.TryGetValue(trade, out var kvs))
+            if (!_tradeComponents.TryGetValue(trade, out var components))
             {
-                kvs = GetComponentsHelper(trade, _componentMapper);
-                _tradeComponents.Add(trade, kvs);
+                components = GetComponentsHelper(trade, _componentMapper);
+                _tradeComponents.Add(trade, components);
             }
 
-            return kvs;
+            return components;
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace CalHydraConnect.Services.Contracts.Components.Dendrit
                 throw;
             }
 
-            var component2 = new List<DendritComponent>();
+            var dendritComponents = new List<DendritComponent>();
             foreach (var component in components)
             {
                 // Components without a symbol, or with a symbol not marked visible, are skipped.
@@ -155,12 +155,12 @@ namespace CalHydraConnect.Services.Contracts.Components.Dendrit
 
 
 
-                component2.Add(new DendritComponent(component.Id, component.Name, category, connections.ToArray(), isEmbeddable));
+                dendritComponents.Add(new DendritComponent(component.Id, component.Name, category, connections.ToArray(), isEmbeddable));
             }
 
             // Adds a generic pipe segment with two bidirectional neutral connections to every
             // trade; it is never embeddable.
-            component2.Add(new DendritComponent("PipeSegment", Resources.Rohr_Bauteil, Resources.Rohre_Kategorie,
+            dendritComponents.Add(new DendritComponent("PipeSegment", Resources.Rohr_Bauteil, Resources.Rohre_Kategorie,
                 new[] {
                     new DendritComponentConnection("1", "Bidirectional" , new[] {"Neutral"}, Resources.Rohr_Anschluss_1),
                     new DendritComponentConnection("2", "Bidirectional" , new[] {"Neutral"}, Resources.Rohr_Anschluss_2),
@@ -169,7 +169,7 @@ namespace CalHydraConnect.Services.Contracts.Components.Dendrit
 
             var result = new Dictionary<string, DendritComponent>();
 
-            foreach (var component in component2)
+            foreach (var component in dendritComponents)
             {
                 // Indexer assignment keeps the last entry for a duplicate id, so a service
                 // component with id "PipeSegment" would be replaced by the generic one.
