@@ -10,6 +10,7 @@ using Dendrit.Api.Hydraulic.Extensions;
 using Dendrit.Common.Utilities.Progress;
 using Dendrit.Utils.Common.Messages;
 using CalHydraConnect.Services;
+using CalHydraConnect.DimensioningService.Utils;
 using FamilyInstance = Autodesk.Revit.DB.FamilyInstance;
 
 namespace CalHydraConnect.DimensioningService.DimensioningServices
@@ -116,8 +117,8 @@ namespace CalHydraConnect.DimensioningService.DimensioningServices
 			// Criterion sizes are in feet; 304.8 turns them into millimetres to compare with the
 			// nominal size, so 0.5 ft becomes 152.4 mm. The lower bound is inclusive and the upper
 			// exclusive.
-			var minimumSize = sizeCriterion.MinimumSize * 304.8;
-			var maximumSize = sizeCriterion.MaximumSize * 304.8;
+			var minimumSize = sizeCriterion.MinimumSize * DimensioningTools.MillimetersPerFoot;
+			var maximumSize = sizeCriterion.MaximumSize * DimensioningTools.MillimetersPerFoot;
 
 			return (nennweite >= minimumSize && nennweite < maximumSize);
 		}

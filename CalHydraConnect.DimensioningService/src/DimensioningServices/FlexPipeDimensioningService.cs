@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CalHydraConnect.DimensioningService.Extensions;
 using CalHydraConnect.DimensioningService.RevitApiAbstraction;
+using CalHydraConnect.DimensioningService.Utils;
 using Dendrit.Api.Hydraulic.Cad;
 using Dendrit.Api.Hydraulic.Common.Components.Allgemein;
 using Dendrit.Api.Hydraulic.Extensions;
@@ -65,7 +66,7 @@ namespace CalHydraConnect.DimensioningService.DimensioningServices
                     {
                         // Nennweite is in millimetres and Revit stores lengths in feet, so
                         // dividing by 304.8 converts, e.g. 25 mm becomes about 0.082 ft.
-                        if (!flexPipe.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).Set((double) nennweite / 304.8))
+                        if (!flexPipe.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).Set(nennweite / DimensioningTools.MillimetersPerFoot))
                         {
                             success = false;
                         }

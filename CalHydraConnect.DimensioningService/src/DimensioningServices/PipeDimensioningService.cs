@@ -3,6 +3,7 @@ using System.Linq;
 using Autodesk.Revit.DB.Plumbing;
 using CalHydraConnect.DimensioningService.Extensions;
 using CalHydraConnect.DimensioningService.RevitApiAbstraction;
+using CalHydraConnect.DimensioningService.Utils;
 using Dendrit.Api.Hydraulic.Cad;
 using Dendrit.Api.Hydraulic.Common.Components.Allgemein;
 using Dendrit.Api.Hydraulic.Extensions;
@@ -88,7 +89,7 @@ namespace CalHydraConnect.DimensioningService.DimensioningServices
 
                         // Converts millimetres to Revit's internal feet, e.g. 100 mm gives about
                         // 0.328 ft.
-                        if (!pipe.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).Set(nennweite / 304.8))
+                        if (!pipe.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).Set(nennweite / DimensioningTools.MillimetersPerFoot))
                         {
                             success = false;
                         }

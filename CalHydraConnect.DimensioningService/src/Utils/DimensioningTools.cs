@@ -10,11 +10,7 @@ namespace CalHydraConnect.DimensioningService.Utils
 {
     public static class DimensioningTools
     {
-        /// <summary>
-        /// Millimetres per foot, so a length in millimetres divided by this gives feet; 304.8 mm
-        /// gives 1.
-        /// </summary>
-        public const double MillimeterToFeet = 304.8;
+        public const double MillimetersPerFoot = 304.8;
 
         /// <summary>
         /// Maps CalHydra pipe type ids to Revit pipe types, matching the Revit side by type name.
