@@ -69,7 +69,7 @@ namespace CalHydraConnect.DimensioningService
             // and indexed by length for progress counting.
             var tradePipingSystems = _tradePipingSystems as PipingSystem[] ?? _tradePipingSystems.ToArray();
             var allSections = _tradeCalculationResult.Sections;
-            var trit = _tradeCalculationResult.GetComponentsDictionary();
+            var componentsDictionary = _tradeCalculationResult.GetComponentsDictionary();
 
             // The pipe type and material lookups are only built when pipe types are adjusted;
             // otherwise the services receive null for both.
@@ -82,17 +82,17 @@ namespace CalHydraConnect.DimensioningService
             var sectionDictionary = DimensioningTools.CreateSectionDictionary(allSections);
 
             var pipeAccessoryService =
-                new PipeAccessoriesReplacementService(_doc, trit, elementIdsToIgnore, MessageCollection);
+                new PipeAccessoriesReplacementService(_doc, componentsDictionary, elementIdsToIgnore, MessageCollection);
 
-            var pipeDimensioningService = new PipeDimensioningService(trit, pipeTypeDictionary, materialDictionary
+            var pipeDimensioningService = new PipeDimensioningService(componentsDictionary, pipeTypeDictionary, materialDictionary
                 , _pipeTypeMapping.AdjustPipeDimensions, _pipeTypeMapping.AdjustPipeTypes, elementIdsToIgnore,
                 MessageCollection);
-            var flexPipeDimensioningService = new FlexPipeDimensioningService(trit,
+            var flexPipeDimensioningService = new FlexPipeDimensioningService(componentsDictionary,
                 _pipeTypeMapping.AdjustPipeDimensions, elementIdsToIgnore, MessageCollection);
-            var elbowDimensioningService = new ElbowDimensioningService(_doc, trit, pipeTypeDictionary, materialDictionary
+            var elbowDimensioningService = new ElbowDimensioningService(_doc, componentsDictionary, pipeTypeDictionary, materialDictionary
                 , _pipeTypeMapping.AdjustPipeDimensions, _pipeTypeMapping.AdjustPipeTypes, elementIdsToIgnore,
                 MessageCollection);
-            var junctionDimensioningService = new JunctionDimensioningService(_doc, trit, pipeTypeDictionary, materialDictionary,
+            var junctionDimensioningService = new JunctionDimensioningService(_doc, componentsDictionary, pipeTypeDictionary, materialDictionary,
                 _pipeTypeMapping.AdjustPipeTypes, elementIdsToIgnore, MessageCollection);
             var transitionDimensioningService = new TransitionDimensioningService(_doc, pipeTypeDictionary, materialDictionary,
                 sectionDictionary, _pipeTypeMapping.AdjustPipeTypes, elementIdsToIgnore, MessageCollection);
@@ -153,7 +153,7 @@ namespace CalHydraConnect.DimensioningService
                         result = false;
                     }
 
-                    var insulationService = new PipeSystemsInsulationService(trit,
+                    var insulationService = new PipeSystemsInsulationService(componentsDictionary,
                         sectionDictionary);
                     // Insulation sub-progress is attached to whichever step object progress holds
                     // when the event fires, which is step 3 only when insulation is adjusted.
@@ -178,7 +178,7 @@ namespace CalHydraConnect.DimensioningService
                     var labelingService = new LabelingService();
                     if (_pipeTypeMapping.DoLabeling)
                     {
-                        labelingService.Execute(_uiApplication, tradePipingSystems, trit, _tradeCalculationResult,
+                        labelingService.Execute(_uiApplication, tradePipingSystems, componentsDictionary, _tradeCalculationResult,
                             _beschriftungsVorlage, _getLocalRevitFullFileName);
                     }
 
@@ -188,7 +188,7 @@ namespace CalHydraConnect.DimensioningService
                     if (_pipeTypeMapping.DoParameterTransfer)
                     {
                         var parameterTransferService = new ParameterTransferService();
-                        parameterTransferService.Execute(_uiApplication, tradePipingSystems, trit, sectionDictionary,
+                        parameterTransferService.Execute(_uiApplication, tradePipingSystems, componentsDictionary, sectionDictionary,
                             _selectedParameterMapping, elementIdsToIgnore);
                         var areaTransferService = new AreaTransferService();
                         areaTransferService.Execute(_doc, _trade, _tradeCalculationResult);
@@ -237,13 +237,13 @@ namespace CalHydraConnect.DimensioningService
             {
                 var result = true;
                 var overallPipingSystemsCount = tradePipingSystems.Length;
-                var pipeingSystemCounter = 0;
+                var pipingSystemCounter = 0;
                 foreach (var tradePipingSystem in tradePipingSystems)
                 {
                     // Counter is pre-incremented, so the first system reports 1 of N and the last
                     // N of N.
                     var tradePipingSystemProgress = OnProgressChanged(overallPipingSystemsCount,
-                        ++pipeingSystemCounter, "Dimensioniere " + tradePipingSystem.SystemType, parentProgress);
+                        ++pipingSystemCounter, "Dimensioniere " + tradePipingSystem.SystemType, parentProgress);
 
                     foreach (var dimensioningService in dimensioningServices)
                     {
