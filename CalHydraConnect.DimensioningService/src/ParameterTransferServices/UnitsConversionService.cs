@@ -50,13 +50,13 @@ public class UnitsConversionService
     /// </summary>
     public class UnitItem
     {
-        public UnitItem(ForgeTypeId dendritUnit, double? correctionFactor = null)
+        public UnitItem(ForgeTypeId revitUnit, double? correctionFactor = null)
         {
-            DendritUnit = dendritUnit;
+            RevitUnit = revitUnit;
             CorrectionFactor = correctionFactor;
         }
 
-        public ForgeTypeId DendritUnit { get; }
+        public ForgeTypeId RevitUnit { get; }
         public double? CorrectionFactor { get; }
     }
 
@@ -76,14 +76,14 @@ public class UnitsConversionService
         {
             var dendritText = keyValuePair.Key;
             var unitItem = keyValuePair.Value;
-            if (RevitToDendUnitsDict.TryGetValue(unitItem.DendritUnit, out var units))
+            if (RevitToDendUnitsDict.TryGetValue(unitItem.RevitUnit, out var units))
             {
                 units.Add(dendritText);
             }
             else
             {
                 var newList = new List<string> { dendritText };
-                RevitToDendUnitsDict.Add(unitItem.DendritUnit, newList);
+                RevitToDendUnitsDict.Add(unitItem.RevitUnit, newList);
             }
         }
     }
@@ -92,9 +92,9 @@ public class UnitsConversionService
     /// Returns the value in Revit internal units, or null when the label is unknown. The label
     /// match is case-sensitive, so "KW" and "kW" are different keys.
     /// </summary>
-    public double? TryConvertToRevitBaseUnit(string unintLabel, double value)
+    public double? TryConvertToRevitBaseUnit(string unitLabel, double value)
     {
-        if (!DendToRevitUnitsDict.TryGetValue(unintLabel, out var unitItem))
+        if (!DendToRevitUnitsDict.TryGetValue(unitLabel, out var unitItem))
         {
             return null;
         }
@@ -104,7 +104,7 @@ public class UnitsConversionService
             value = value * unitItem.CorrectionFactor.Value;
         }
 
-        return UnitUtils.ConvertToInternalUnits(value, unitItem.DendritUnit);
+        return UnitUtils.ConvertToInternalUnits(value, unitItem.RevitUnit);
     }
 
     /// <summary>
@@ -167,7 +167,7 @@ public class UnitsConversionService
                 {
                     case StorageType.Double:
 
-                        double returnDouble = UnitUtils.ConvertFromInternalUnits(revitParameter.AsDouble(), dendritUnitItem.DendritUnit);
+                        double returnDouble = UnitUtils.ConvertFromInternalUnits(revitParameter.AsDouble(), dendritUnitItem.RevitUnit);
                         if (dendritUnitItem.CorrectionFactor is not null)
                         {
                             // Divides by the factor that the forward conversion multiplied by, so
