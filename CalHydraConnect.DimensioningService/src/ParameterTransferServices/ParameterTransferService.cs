@@ -278,7 +278,7 @@ public class ParameterTransferService
         switch (value)
         {
             case double doubleValue:
-                TryDoubleParameter(revitParameter, doubleValue, dendritPropertyInfo);
+                TrySetDoubleParameter(revitParameter, doubleValue, dendritPropertyInfo);
                 break;
             case int intValue:
                 TrySetIntParameter(revitParameter, intValue, dendritPropertyInfo);
@@ -302,7 +302,7 @@ public class ParameterTransferService
     }
 
 
-    private bool TryDoubleParameter(Parameter revitParameter, double value, PropertyInfo dendritPropertyInfo)
+    private bool TrySetDoubleParameter(Parameter revitParameter, double value, PropertyInfo dendritPropertyInfo)
     {
         var type = revitParameter.StorageType;
         switch (type)
@@ -313,10 +313,9 @@ public class ParameterTransferService
                 var unitAttribute =
                     (ValueDescription)Attribute.GetCustomAttribute(dendritPropertyInfo, typeof(ValueDescription))!;
                 var unit = unitAttribute.Unit;
-                var value1 = ConvertUnit(value, unit);
                 // An unknown unit label returns null from the conversion, and the raw value is
                 // written unconverted.
-                revitParameter.Set(value1 ?? value);
+                revitParameter.Set(ConvertUnit(value, unit) ?? value);
                 return true;
             case StorageType.String:
                 var valueDescription =
@@ -353,10 +352,10 @@ public class ParameterTransferService
                 revitParameter.Set(value);
                 return true;
             case StorageType.String:
-                var unitAttribute2 =
+                var unitAttribute =
                     (ValueDescription)Attribute.GetCustomAttribute(dendritPropertyInfo, typeof(ValueDescription))!;
-                var unit2 = unitAttribute2.Unit;
-                revitParameter.Set(value.ToString(CultureInfo.InvariantCulture) + " " + unit2);
+                var unit = unitAttribute.Unit;
+                revitParameter.Set(value.ToString(CultureInfo.InvariantCulture) + " " + unit);
                 return true;
         }
 
@@ -396,7 +395,6 @@ public class ParameterTransferService
 
     private double? ConvertUnit(double value, string unit)
     {
-        var result = _unitsConversionService.TryConvertToRevitBaseUnit(unit, value);
-        return result;
+        return _unitsConversionService.TryConvertToRevitBaseUnit(unit, value);
     }
 }
