@@ -7,6 +7,7 @@ using Dendrit.Api.Hydraulic.Cad;
 using Dendrit.Api.Hydraulic.Common.Components.Allgemein;
 using Dendrit.Api.Hydraulic.Extensions;
 using CalHydraConnect.DimensioningService.Extensions;
+using CalHydraConnect.DimensioningService.RevitApiAbstraction;
 using CalHydraConnect.Services;
 using Dendrit.Utils.Common.Messages;
 
@@ -56,7 +57,7 @@ namespace CalHydraConnect.DimensioningService.DimensioningServices
 			foreach (var fitting in fittingFamilyInstances)
 			{
 				// Elements listed to ignore keep their current size and type.
-				if (_elementIdsToIgnore.Contains(RevitApiAbstraction.RevitApiAbstraction.GetValue(fitting.Id)))
+				if (_elementIdsToIgnore.Contains(fitting.Id.GetValue()))
 					continue;
 
 				var idStr = fitting.Id.ToString();

@@ -83,7 +83,7 @@ public class ParameterTransferService
         {
             // Elements whose id is in the ignore set are skipped before any lookup, so they are
             // never written.
-            if (elementIdsToIgnore.Contains(RevitApiAbstraction.RevitApiAbstraction.GetValue(pipe.Id)))
+            if (elementIdsToIgnore.Contains(pipe.Id.GetValue()))
             {
                 continue;
             }
@@ -213,7 +213,7 @@ public class ParameterTransferService
         var familyInstances = pipingSystem.GetFamilyInstances();
         foreach (var familyInstance in familyInstances)
         {
-            if (elementIdsToIgnore.Contains(RevitApiAbstraction.RevitApiAbstraction.GetValue(familyInstance.Id)))
+            if (elementIdsToIgnore.Contains(familyInstance.Id.GetValue()))
             {
                 continue;
             }
