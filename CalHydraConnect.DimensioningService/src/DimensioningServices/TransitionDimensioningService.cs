@@ -68,7 +68,7 @@ namespace CalHydraConnect.DimensioningService.DimensioningServices
                 Connector inConnector = null;
                 Connector outConnector = null;
 
-                var multipleOutConnectorsExist = false;
+                var bidirectionalInletFound = false;
 
                 // In and Out connectors are taken directly. Without them, the first Bidirectional
                 // connector becomes the inlet and later Bidirectional ones become the outlet. If
@@ -79,9 +79,9 @@ namespace CalHydraConnect.DimensioningService.DimensioningServices
                     {
                         inConnector = connector;
                     }
-                    else if (!multipleOutConnectorsExist && connector.AssignedFlowDirection == FlowDirectionType.Bidirectional)
+                    else if (!bidirectionalInletFound && connector.AssignedFlowDirection == FlowDirectionType.Bidirectional)
                     {
-                        multipleOutConnectorsExist = true;
+                        bidirectionalInletFound = true;
                         inConnector = connector;
                     }
 
@@ -89,7 +89,7 @@ namespace CalHydraConnect.DimensioningService.DimensioningServices
                     {
                         outConnector = connector;
                     }
-                    else if (multipleOutConnectorsExist && connector.AssignedFlowDirection == FlowDirectionType.Bidirectional)
+                    else if (bidirectionalInletFound && connector.AssignedFlowDirection == FlowDirectionType.Bidirectional)
                     {
                         outConnector = connector;
                     }
