@@ -79,11 +79,11 @@ namespace CalHydraConnect.DimensioningService.DimensioningServices
 
 				// The elbow takes the larger nominal size of its two ends; that end's handle also
 				// picks the material.
-				var sortedComponents = componentTuples
+				var mostDominantComponent = componentTuples
 					.OrderByDescending(x => x.Component.Nennweite)
 					.First();
 
-				var nennweite = sortedComponents.Component.Nennweite;
+				var nennweite = mostDominantComponent.Component.Nennweite;
 
 				if (_adjustPipeDimensions)
 				{
@@ -111,7 +111,7 @@ namespace CalHydraConnect.DimensioningService.DimensioningServices
 
 				if (_adjustPipeTypes &&
 				    !SetPipeTypeToFamilyInstance(_document, _cadHandleWerkstoffDict, _calHydraToRevitPipeTypeDict,
-					    sortedComponents.CadHandle, fitting, RoutingPreferenceRuleGroupType.Elbows, nennweite))
+					    mostDominantComponent.CadHandle, fitting, RoutingPreferenceRuleGroupType.Elbows, nennweite))
 				{
 					// A failure is recorded but the remaining elbows are still processed.
 					result = false;
