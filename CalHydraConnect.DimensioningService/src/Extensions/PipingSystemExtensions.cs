@@ -136,11 +136,11 @@ namespace CalHydraConnect.DimensioningService.Extensions
 				// several.
 				var addedFiIds = new HashSet<ElementId>();
 
-				var pipes = new FilteredElementCollector(pipingSystem.Document)
+				var familyInstances = new FilteredElementCollector(pipingSystem.Document)
 					.OfClass(typeof(FamilyInstance))
 					.Cast<FamilyInstance>();
 
-				foreach (var fi in pipes)
+				foreach (var fi in familyInstances)
 				{
 					var connectors = fi.MEPModel?.ConnectorManager?.Connectors;
 					if (connectors == null)
