@@ -73,9 +73,9 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls {
                 if (item.Level > 0) {
                     item = item.ParentItem;
                 }
-                var mediumMapping = DragDropPayloadManager.GetDataFromObject(e.Data, "PipingSystemStoreItem");
+                var draggedItems = DragDropPayloadManager.GetDataFromObject(e.Data, "PipingSystemStoreItem");
                 var indicationDetails = DragDropPayloadManager.GetDataFromObject(e.Data, "DropDetails") as DropIndicationDetails;
-                if (mediumMapping == null && indicationDetails == null) {
+                if (draggedItems == null && indicationDetails == null) {
                     return;
                 }
 
@@ -108,8 +108,8 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls {
         }
         
         private void OnMappingTreeViewDrop(object sender, Telerik.Windows.DragDrop.DragEventArgs e) {
-            var mediumMapping = DragDropPayloadManager.GetDataFromObject(e.Data, "PipingSystemStoreItem");
-            if (mediumMapping == null) return;
+            var draggedItems = DragDropPayloadManager.GetDataFromObject(e.Data, "PipingSystemStoreItem");
+            if (draggedItems == null) return;
             
 
             if (e.Effects != DragDropEffects.None) {
@@ -118,22 +118,22 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls {
                 if (_destinationItems != null) {
                     // Clamps the index into 0..Count so Insert cannot go out of range.
                     var newIndex = indicationDetails.DropIndex >= _destinationItems.Count ? _destinationItems.Count : indicationDetails.DropIndex < 0 ? 0 : indicationDetails.DropIndex;
-                    var mediumMappingAsList = mediumMapping as IList;
+                    var draggedItemsAsList = draggedItems as IList;
                     // Copied to an array because the payload is the live SelectedItems collection,
                     // which may change while items move; folders and media in it are skipped.
-                    var mediumMappingArray = mediumMappingAsList.OfType<PipingSystemStoreItem>().ToArray();
-                    foreach (var store in mediumMappingArray) {
+                    var draggedPipingSystems = draggedItemsAsList.OfType<PipingSystemStoreItem>().ToArray();
+                    foreach (var pipingSystem in draggedPipingSystems) {
                         // Each item is inserted at the same index, so several dragged items end up
                         // in reverse order.
-                        _destinationItems.Insert(newIndex, store);
+                        _destinationItems.Insert(newIndex, pipingSystem);
                         // Takes the item off whichever medium held it before, so a system belongs
                         // to one medium at a time. The store keeps every system; a system is
                         // available while no medium holds it.
-                        foreach (var dmllm in ViewModel.AvailableDendritLayers) {
-                            if (dmllm.PipingSystems.Contains(store)) {
-                                dmllm.PipingSystems.Remove(store);
-                                if (!_destinationItems.Contains(store)) {
-                                    _destinationItems.Insert(newIndex, store);
+                        foreach (var layer in ViewModel.AvailableDendritLayers) {
+                            if (layer.PipingSystems.Contains(pipingSystem)) {
+                                layer.PipingSystems.Remove(pipingSystem);
+                                if (!_destinationItems.Contains(pipingSystem)) {
+                                    _destinationItems.Insert(newIndex, pipingSystem);
                                 }
                             }
                         }

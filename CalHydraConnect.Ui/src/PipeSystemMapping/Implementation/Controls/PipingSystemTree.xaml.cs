@@ -38,13 +38,13 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls
         /// </summary>
         private static void ItemsSourceChanged(DependencyObject? d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is PipingSystemTree tree && e.NewValue is IEnumerable<PipingSystemStoreItem> tssi)
+            if (d is PipingSystemTree tree && e.NewValue is IEnumerable<PipingSystemStoreItem> pipingSystems)
             {
                 tree.PipingSystemTreeView.ItemsSource = new ObservableCollection<TreeFolder>();
 
-                foreach (PipingSystemStoreItem treeSource in tssi)
+                foreach (PipingSystemStoreItem pipingSystem in pipingSystems)
                 {
-                    tree.AddPipingSystemStoreItem(treeSource);
+                    tree.AddPipingSystemStoreItem(pipingSystem);
                 }
             }
         }
@@ -95,13 +95,13 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls
                 // selection collection is placed in the payload.
                 IDragPayload data = DragDropPayloadManager.GeneratePayload(null);
                 IEnumerable<PipingSystemStoreItem> selected =
-                    ((ObservableCollection<object>)PipingSystemTreeView.SelectedItems)
+                    PipingSystemTreeView.SelectedItems
                         .OfType<PipingSystemStoreItem>();
 
                 if (selected.Any())
                 {
                     DropIndicationDetails dropDetails = new DropIndicationDetails
-                        { CurrentDraggedItem = (ObservableCollection<object>)PipingSystemTreeView.SelectedItems };
+                        { CurrentDraggedItem = PipingSystemTreeView.SelectedItems };
 
                     // Drop handlers look up the payload under this key, so the string must match
                     // on both sides.
@@ -201,8 +201,8 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls
             if (e.Effects == DragDropEffects.None) return;
 
             PipeSystemMappingViewModel? viewModel = (PipeSystemMappingViewModel?)DataContext;
-            IList cls = (IList)currentPipingSystem;
-            PipingSystemStoreItem[] toMove = cls.OfType<PipingSystemStoreItem>().ToArray();
+            IList draggedItems = (IList)currentPipingSystem;
+            PipingSystemStoreItem[] toMove = draggedItems.OfType<PipingSystemStoreItem>().ToArray();
             foreach (PipingSystemStoreItem pssi in toMove)
             {
                 // Only layers of the currently selected trade are searched.
