@@ -57,8 +57,7 @@ namespace CalHydraConnect.Ui.Contracts
         public static CommonMapping CreateDefault()
         {
             var areaMapping = Ui.AreaMapping.Contracts.AreaMapping.CreateDefault();
-            var result = new CommonMapping(areaMapping);
-            return result;
+            return new CommonMapping(areaMapping);
         }
 
         /// <summary>

@@ -14,8 +14,7 @@ namespace CalHydraConnect.Ui.AreaMapping.Contracts
         public static AreaMapping CreateDefault()
         {
             // Empty lists and empty pattern: nothing assigned, no filter.
-            var result = new AreaMapping([], [], string.Empty);
-            return result;
+            return new AreaMapping([], [], string.Empty);
         }
 
         #endregion

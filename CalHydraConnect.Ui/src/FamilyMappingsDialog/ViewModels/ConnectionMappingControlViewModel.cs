@@ -34,12 +34,11 @@ namespace CalHydraConnect.Ui.FamilyMappingsDialog.ViewModels
                 // currently held by any row, sorted by display name.
                 if (_availableFamilyConnections == null)
                 {
-                    var connections = this.ConnectionMappings
+                    _availableFamilyConnections = this.ConnectionMappings
                         .Where(c => c.FamilyConnection != null)
                         .Select(c => c.FamilyConnection)
                         .OrderBy(fc => fc.DisplayName)
                         .ToArray();
-                    _availableFamilyConnections = connections;
                 }
 
                 return _availableFamilyConnections;
@@ -55,11 +54,10 @@ namespace CalHydraConnect.Ui.FamilyMappingsDialog.ViewModels
                 // Shows only rows with a component connection id and a layer the trade supports.
                 // Rows holding only a family connection stay hidden but keep that connection
                 // selectable.
-                var items = this.ConnectionMappings
+                return this.ConnectionMappings
                     .Where(cm => cm.ComponentConnection != null && !string.IsNullOrEmpty(cm.ComponentConnection?.Id) && _trade.IsAnyLayerSupported(cm.ComponentConnection.Layers))
                     .OrderBy(cm => cm.ComponentConnection.Id)
                     .ToArray();
-                return items;
             }
         }
 

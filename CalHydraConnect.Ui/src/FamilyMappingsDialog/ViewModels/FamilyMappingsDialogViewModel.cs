@@ -319,8 +319,7 @@ namespace CalHydraConnect.Ui.FamilyMappingsDialog.ViewModels
                 }
             }
 
-            var mappingItem = new MappingRowViewModel(family, hasMapping ? mapping.ComponentId : null, connectionMappings.ToArray(), parameterMappings.ToArray(), _trade, AvailableCategories);
-            return mappingItem;
+            return new MappingRowViewModel(family, hasMapping ? mapping.ComponentId : null, connectionMappings.ToArray(), parameterMappings.ToArray(), _trade, AvailableCategories);
         }
 
         private static ConnectionMappingItem CreateConnection(RevitFamilyConnection connector, 

@@ -21,8 +21,7 @@ namespace CalHydraConnect.Ui.FamilyMappingsDialog.Views
 
             try
             {
-                var mappings = dlg.ShowDialog(families, inputMappings, trade);
-                return mappings;
+                return dlg.ShowDialog(families, inputMappings, trade);
             }
             catch (System.Exception)
             {

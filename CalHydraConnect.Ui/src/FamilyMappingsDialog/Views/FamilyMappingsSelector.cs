@@ -20,8 +20,7 @@ namespace CalHydraConnect.Ui.FamilyMappingsDialog.Views
 
         public IEnumerable<FamilyMapping> SelectFamilyMappings(IEnumerable<RevitFamily> families, IEnumerable<FamilyMapping> inputMappings)
         {
-            var outputMappings = FamilyMappingsDialogFactory.ShowDialog(families, inputMappings, _trade);
-            return outputMappings;
+            return FamilyMappingsDialogFactory.ShowDialog(families, inputMappings, _trade);
         }
     }
 }

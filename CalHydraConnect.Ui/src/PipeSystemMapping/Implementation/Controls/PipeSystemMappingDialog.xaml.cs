@@ -39,7 +39,6 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls
                 PipingSystemStoreItem? pipingSystemStoreItem =
                     ViewModel.PipingSystemsStore
                         .Where(it => it.PipingSystemName == item.PipingSystemId)
-                        .Select(el => el)
                         .SingleOrDefault();
 
                 if (pipingSystemStoreItem is null) continue;

@@ -111,9 +111,7 @@ namespace CalHydraConnect.Ui.AreaMapping.Implementation.Controls.ViewModels
         {
             // The search pattern is returned with the ids so the next Init call can restore the
             // filter.
-            var result = new Contracts.AreaMapping(Dachflächen.Select(d => d.UniqueId).ToArray(), Freiflächen.Select(d => d.UniqueId).ToArray(), SearchPattern);
-
-            return result;
+            return new Contracts.AreaMapping(Dachflächen.Select(d => d.UniqueId).ToArray(), Freiflächen.Select(d => d.UniqueId).ToArray(), SearchPattern);
         }
 
         #region EventHandling

@@ -144,9 +144,7 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls.ViewModel
             IEnumerable<PipingSystemStoreItem> filteredItems = availableItems
                 .Where(t => t.PipingSystemName.ToLower().Contains(_searchPattern.ToLower()));
 
-            var result = filteredItems.OrderBy(it => it.PipingSystemName).ToList();
-            
-            return result;
+            return filteredItems.OrderBy(it => it.PipingSystemName).ToList();
         }
         
         public IEnumerable<PipingSystemStoreItem> AvailablePipingSystems => FilterAvailablePipingSystems();

@@ -49,8 +49,7 @@ namespace CalHydraConnect.Ui.PipeTypeMapping.Implementation.Controls.Views {
             // and removes nothing; uniqueness comes from the previous Distinct on the names.
             var calhydraPipeTypes = calhydraPipeTypesNames.Select(s => new CalhydraPipeType { Rohrfolge = s }).Distinct().ToArray();
 
-            var result = ShowDialog(calhydraPipeTypes, revitPipeTypesArray, oldPipeTypeMapping);
-            return result;
+            return ShowDialog(calhydraPipeTypes, revitPipeTypesArray, oldPipeTypeMapping);
         }
 
         private PipeTypesDialogViewModel ViewModel => (PipeTypesDialogViewModel) DataContext;
