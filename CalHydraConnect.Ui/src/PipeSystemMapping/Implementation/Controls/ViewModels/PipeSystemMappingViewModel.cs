@@ -6,7 +6,6 @@ using Dendrit.Api.CalHydra;
 using Dendrit.Api.Upw;
 using CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls;
 using System;
-using cmp = CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls;
 using System.Windows.Media.Imaging;
 using Dendrit.Ui.Wpf.ViewModels;
 
@@ -27,7 +26,7 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls.ViewModel
         public PipeSystemMappingViewModel()
         {
             // Keyed by trade name, so two trades with the same name would throw on Add.
-            Dictionary<string, DendritTrade> tradeLayerWrapper = new Dictionary<string, DendritTrade>();
+            Dictionary<string, DendritTrade> tradesByName = new Dictionary<string, DendritTrade>();
             
             List<DendritMediumToRevitMediaMapping> water =
             [
@@ -73,23 +72,23 @@ namespace CalHydraConnect.Ui.PipeSystemMapping.Implementation.Controls.ViewModel
                 ImageSource = new BitmapImage(new Uri($"pack://application:,,,/{currentAssemblyName};component/Images/water_tap.png"))
             };
             
-            DendritTrade dendritTradeSolidWaste = new DendritTrade(CalHydraTrade.WasteWater)
+            DendritTrade dendritTradeWasteWater = new DendritTrade(CalHydraTrade.WasteWater)
             {
                 Layers = extractionSanitaryAndRainWater,
                 ImageSource = new BitmapImage(new Uri($"pack://application:,,,/{currentAssemblyName};component/Images/toilet.png"))
             };
             
-            DendritTrade dendritTradeGas = new DendritTrade(CalHydraTrade.Heating)
+            DendritTrade dendritTradeHeating = new DendritTrade(CalHydraTrade.Heating)
             {
                 Layers = gas,
                 ImageSource = new BitmapImage(new Uri($"pack://application:,,,/{currentAssemblyName};component/Images/thermometer.png"))
             };
             
-            tradeLayerWrapper.Add(dendritTradeWater.Name, dendritTradeWater);    
-            tradeLayerWrapper.Add(dendritTradeSolidWaste.Name, dendritTradeSolidWaste);    
-            tradeLayerWrapper.Add(dendritTradeGas.Name, dendritTradeGas);
+            tradesByName.Add(dendritTradeWater.Name, dendritTradeWater);    
+            tradesByName.Add(dendritTradeWasteWater.Name, dendritTradeWasteWater);    
+            tradesByName.Add(dendritTradeHeating.Name, dendritTradeHeating);
 
-            AvailableDendritTrades = tradeLayerWrapper.Select(el => el.Value).ToList();
+            AvailableDendritTrades = tradesByName.Select(el => el.Value).ToList();
             // The available list is derived from the store and the layers, so a change of a layer
             // announces it anew.
             foreach (DendritMediumToRevitMediaMapping layer in AvailableDendritTrades.SelectMany(t => t.Layers))
