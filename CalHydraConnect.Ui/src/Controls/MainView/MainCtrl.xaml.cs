@@ -352,7 +352,7 @@ namespace CalHydraConnect.Ui.Controls.MainView
         {
             Id = id;
             // The display name comes from the enum value's display attribute.
-            Name = ((System.Enum)id).GetDisplayValue();
+            Name = id.GetDisplayValue();
             Image = GetImage(imageName);
         }
 
