@@ -118,10 +118,10 @@ public partial class PredefinedFamiliesCtrl : INotifyPropertyChanged
             {
                 // The hit must land on a TextBlock whose DataContext is a node with an RfaFile.
                 // Folders and other parts of the tree never start a drag.
-                if (FamilyTreeControl.InputHitTest(e.GetPosition(FamilyTreeControl)) is not TextBlock textBox)
+                if (FamilyTreeControl.InputHitTest(e.GetPosition(FamilyTreeControl)) is not TextBlock textBlock)
                     return;
 
-                if (textBox.DataContext is not FamilyTreeViewModel viewModel)
+                if (textBlock.DataContext is not FamilyTreeViewModel viewModel)
                     return;
 
                 if (string.IsNullOrEmpty(viewModel.RfaFile))

@@ -55,10 +55,10 @@ namespace CalHydraConnect.Ui.PipeTypeMapping.Implementation.Controls.ViewModels 
         /// </summary>
         public bool OnOk() {
             var pipeTypeMappingItems = new List<PipeTypeMappingItem>();
-            foreach (var calhydraParameterSet in PipeTypeViewModels) {
-                var item = calhydraParameterSet.SelectedRevitPipeType != null
-                    ? new PipeTypeMappingItem(calhydraParameterSet.SelectedRevitPipeType.DisplayName, calhydraParameterSet.CalhydraPipeType.Rohrfolge)
-                    : new PipeTypeMappingItem(string.Empty, calhydraParameterSet.CalhydraPipeType.Rohrfolge);
+            foreach (var pipeTypeViewModel in PipeTypeViewModels) {
+                var item = pipeTypeViewModel.SelectedRevitPipeType != null
+                    ? new PipeTypeMappingItem(pipeTypeViewModel.SelectedRevitPipeType.DisplayName, pipeTypeViewModel.CalhydraPipeType.Rohrfolge)
+                    : new PipeTypeMappingItem(string.Empty, pipeTypeViewModel.CalhydraPipeType.Rohrfolge);
                 pipeTypeMappingItems.Add(item);
             }
 
