@@ -19,7 +19,7 @@ namespace CallHydraConnect.UpwConverter.Extensions
         /// Returns an empty string instead of throwing when Revit cannot read the connector's
         /// assigned flow direction.
         /// </summary>
-        public static string GetSaveFlowDirection(Connector connector)
+        public static string GetSafeFlowDirection(Connector connector)
         {
             string flowDirection;
             try
@@ -39,9 +39,9 @@ namespace CallHydraConnect.UpwConverter.Extensions
             var connections = new List<RevitFamilyConnection>();
             foreach (Connector connector in familyInstance.GetConnectors())
             {
-                var saveFlowDirection = GetSaveFlowDirection(connector);
+                var safeFlowDirection = GetSafeFlowDirection(connector);
 
-                connections.Add(new RevitFamilyConnection(connector.Id.ToString(), saveFlowDirection, connector.PipeSystemType.ToString()));
+                connections.Add(new RevitFamilyConnection(connector.Id.ToString(), safeFlowDirection, connector.PipeSystemType.ToString()));
             }
 
             var doc = familyInstance.Document;

@@ -132,13 +132,13 @@ namespace CallHydraConnect.UpwConverter.FamilyMappings.Implementation
             {
                 // Reading AssignedFlowDirection can throw; this helper turns that into an empty
                 // string so the description is still built.
-                string saveFlowDirection = FamilyInstanceExtensions.GetSaveFlowDirection(connector);
+                string safeFlowDirection = FamilyInstanceExtensions.GetSafeFlowDirection(connector);
 
                 var dictionary = new Dictionary<string, string>
                 {
                     {"Id", connector.Id.ToString()},
                     {"ConnectorType", connector.ConnectorType.ToString()},
-                    {"Direction", saveFlowDirection},
+                    {"Direction", safeFlowDirection},
                     {"PipeSystemType", connector.PipeSystemType.ToString()}
                 };
 
