@@ -45,19 +45,19 @@ namespace CallHydraConnect.UpwConverter.Extensions
             }
 
             var doc = familyInstance.Document;
-            var instanceParameters = RevitFamilyInstanceParameters(doc, familyInstance.Parameters, unitsConversionService);
+            var instanceParameters = GetRevitFamilyParameters(doc, familyInstance.Parameters, unitsConversionService);
             // Type parameters follow instance parameters, so within each Id group the instance one
             // comes first.
-            var typeParameters = RevitFamilyInstanceParameters(doc, familyInstance.Symbol.Parameters, unitsConversionService);
+            var typeParameters = GetRevitFamilyParameters(doc, familyInstance.Symbol.Parameters, unitsConversionService);
             var parameters = instanceParameters.Concat(typeParameters);
             
-            var groupBy = parameters.GroupBy(p => p.Id);
+            var parameterGroups = parameters.GroupBy(p => p.Id);
 
             var finalParameters = new List<RevitFamilyParameter>();
 
-            foreach (var parameterGroup in groupBy)
+            foreach (var parameterGroup in parameterGroups)
             {
-                var paramArray = parameterGroup.AsEnumerable().ToArray();
+                var paramArray = parameterGroup.ToArray();
 
                 // A parameter appearing only once is always kept. When an Id appears more than
                 // once, the first entry is kept only if at least one entry in the group is not a
@@ -72,45 +72,44 @@ namespace CallHydraConnect.UpwConverter.Extensions
                 }
             }
 
-            var revitFamily = new RevitFamily(familyInstance.GetFamilyId(), familyInstance.Category.Name, connections.OrderBy(c => c.Id), finalParameters);
-            return revitFamily;
+            return new RevitFamily(familyInstance.GetFamilyId(), familyInstance.Category.Name, connections.OrderBy(c => c.Id), finalParameters);
         }
 
-        private static List<RevitFamilyParameter> RevitFamilyInstanceParameters(Document doc, ParameterSet revitParameters, UnitsConversionService unitsConversionService)
+        private static List<RevitFamilyParameter> GetRevitFamilyParameters(Document doc, ParameterSet revitParameters, UnitsConversionService unitsConversionService)
         {
-            var extensibleParameters = new List<RevitFamilyParameter>();
-            foreach (Parameter revitInstanceParameter in revitParameters)
+            var familyParameters = new List<RevitFamilyParameter>();
+            foreach (Parameter revitParameter in revitParameters)
             {
-                var revitInstanceDefinition = revitInstanceParameter.Definition;
-                var isUPWParameter =
-                    doc.ParameterBindings[revitInstanceDefinition] is ElementBinding;
+                var revitDefinition = revitParameter.Definition;
+                var isProjectParameter =
+                    doc.ParameterBindings[revitDefinition] is ElementBinding;
 
                 var suitableTalrovelUnits =
-                    unitsConversionService.GetMatchingDendritUnitsForRevitParameter(revitInstanceParameter);
+                    unitsConversionService.GetMatchingDendritUnitsForRevitParameter(revitParameter);
 
                 // Only Double, String and Integer parameters are kept. Only doubles carry
                 // candidate units; the others get an empty list.
-                switch (revitInstanceParameter.StorageType)
+                switch (revitParameter.StorageType)
                 {
                     case StorageType.Double:
-                        extensibleParameters.Add(new RevitFamilyParameter(
-                            revitInstanceDefinition.Name,
-                            suitableTalrovelUnits, isUPWParameter));
+                        familyParameters.Add(new RevitFamilyParameter(
+                            revitDefinition.Name,
+                            suitableTalrovelUnits, isProjectParameter));
                         break;
                     case StorageType.String:
-                        extensibleParameters.Add(new RevitFamilyParameter(
-                            revitInstanceDefinition.Name,
-                            Enumerable.Empty<string>(), isUPWParameter));
+                        familyParameters.Add(new RevitFamilyParameter(
+                            revitDefinition.Name,
+                            Enumerable.Empty<string>(), isProjectParameter));
                         break;
                     case StorageType.Integer:
-                        extensibleParameters.Add(new RevitFamilyParameter(
-                            revitInstanceDefinition.Name,
-                            Enumerable.Empty<string>(), isUPWParameter));
+                        familyParameters.Add(new RevitFamilyParameter(
+                            revitDefinition.Name,
+                            Enumerable.Empty<string>(), isProjectParameter));
                         break;
                 }
             }
 
-            return extensibleParameters;
+            return familyParameters;
         }
 
         /// <summary>
