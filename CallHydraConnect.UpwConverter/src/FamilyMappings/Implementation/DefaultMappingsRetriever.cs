@@ -45,9 +45,8 @@ namespace CallHydraConnect.UpwConverter.FamilyMappings.Implementation
             // every part resolves locally, no service call is made.
             var responseArray = familyInstances.Select(TryGetStaticMapping).ToArray();
 
-            // Despite its name, this list holds the unresolved parts themselves. positions holds
-            // their indices and is kept in step with it.
-            var missingIndices = new List<FamilyInstanceWrapper>();
+            // The unresolved parts; positions holds their indices and is kept in step with them.
+            var missingInstances = new List<FamilyInstanceWrapper>();
             var positions = new List<int>();
             int index = 0;
             foreach (var item in responseArray)
@@ -55,14 +54,14 @@ namespace CallHydraConnect.UpwConverter.FamilyMappings.Implementation
                 if (item == null)
                 {
                     positions.Add(index);
-                    missingIndices.Add(familyInstances[index]);
+                    missingInstances.Add(familyInstances[index]);
                 }
                 index++;
             }
 
             if (positions.Any())
             {
-                var descriptions = missingIndices.Select(GetFamilyDescription).ToArray();
+                var descriptions = missingInstances.Select(GetFamilyDescription).ToArray();
                 // The service reply is assumed to come back in request order with one entry per
                 // description. A shorter reply throws here, and a reordered one silently puts
                 // mappings on the wrong parts.
@@ -167,13 +166,13 @@ namespace CallHydraConnect.UpwConverter.FamilyMappings.Implementation
         /// </summary>
         private UpwMapping TryGetMappingDataFromFamilyData(FamilyInstanceWrapper wrapper)
         {
-            var storedUpwComponentId = GetFamilyParameters(wrapper.FamilyInstance).FirstOrDefault(p => p.Definition.Name == UpwComponentId);
-            if (storedUpwComponentId == null)
+            var upwComponentIdParameter = GetFamilyParameters(wrapper.FamilyInstance).FirstOrDefault(p => p.Definition.Name == UpwComponentId);
+            if (upwComponentIdParameter == null)
             {
                 return null;
             }
 
-            var storedComponentId = storedUpwComponentId.AsValueString();
+            var storedComponentId = upwComponentIdParameter.AsValueString();
 
             if (string.IsNullOrWhiteSpace(storedComponentId))
             {
@@ -184,15 +183,15 @@ namespace CallHydraConnect.UpwConverter.FamilyMappings.Implementation
             foreach (Connector connector in wrapper.FamilyInstance.GetConnectors())
             {
                 string connectorId = connector.Id.ToString();
-                string ConnectorMappingId = connector.Description;
-                if (string.IsNullOrWhiteSpace(ConnectorMappingId) || string.IsNullOrWhiteSpace(connectorId))
+                string componentConnectionId = connector.Description;
+                if (string.IsNullOrWhiteSpace(componentConnectionId) || string.IsNullOrWhiteSpace(connectorId))
                 {
                     return null;
                 }
 
                 // Maps the connector id to the component connection id stored in the connector's
                 // Description.
-                connectionMappings[connectorId] = ConnectorMappingId;
+                connectionMappings[connectorId] = componentConnectionId;
             }
 
             return new UpwMapping(storedComponentId, connectionMappings);
@@ -216,17 +215,17 @@ namespace CallHydraConnect.UpwConverter.FamilyMappings.Implementation
 
                 // Only reached when the cap has exactly one connector, so Single cannot throw.
                 var connector = connectors.Single();
-                string cupType;
+                string capComponentId;
                 switch (connector.PipeSystemType)
                 {
                     case PipeSystemType.DomesticColdWater:
-                        cupType = "ANSCHLUSSTEIL_PWC";
+                        capComponentId = "ANSCHLUSSTEIL_PWC";
                         break;
                     case PipeSystemType.DomesticHotWater:
-                        cupType = "ANSCHLUSSTEIL_PWH";
+                        capComponentId = "ANSCHLUSSTEIL_PWH";
                         break;
                     case PipeSystemType.Sanitary:
-                        cupType = "ANSCHLUSSTEIL_SW";
+                        capComponentId = "ANSCHLUSSTEIL_SW";
                         break;
                     // Caps on other pipe system types get no built-in mapping and fall through to
                     // the web service.
@@ -234,11 +233,11 @@ namespace CallHydraConnect.UpwConverter.FamilyMappings.Implementation
                         return null;
                 }
 
-                string cupConnectorId = "Anschluss";
-                string cupConnectorName = connector.Id.ToString();
-                return new UpwMapping(cupType, new Dictionary<string, string>
+                string capConnectionId = "Anschluss";
+                string connectorId = connector.Id.ToString();
+                return new UpwMapping(capComponentId, new Dictionary<string, string>
                 {
-                    { cupConnectorName,cupConnectorId }
+                    { connectorId,capConnectionId }
                 });
             }
 
