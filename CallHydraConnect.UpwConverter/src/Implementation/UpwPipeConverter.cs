@@ -25,22 +25,22 @@ namespace CallHydraConnect.UpwConverter.Implementation
             upwComponents.AddRange(pipingSystem.GetFlexPipes().SelectMany(p => ConvertFlexPipe2UpwComponent(p, upwMedium)));
             // Materialised once so the fitting filters below do not enumerate the system
             // repeatedly.
-            var i = pipingSystem.GetPipingSystemFamilyInstances().ToArray();
-            upwComponents.AddRange(i.Where(fi => fi.MEPModel is MechanicalFitting mf && mf.PartType == PartType.Transition).Select(fi => ConvertTransition2UpwComponent(fi, upwMedium)));
+            var familyInstances = pipingSystem.GetPipingSystemFamilyInstances().ToArray();
+            upwComponents.AddRange(familyInstances.Where(fi => fi.MEPModel is MechanicalFitting mf && mf.PartType == PartType.Transition).Select(fi => ConvertTransition2UpwComponent(fi, upwMedium)));
             // Elbows with exactly two connectors become two half-segments meeting at the fitting's
             // location point.
-            upwComponents.AddRange(i.Where(fi => fi.MEPModel is MechanicalFitting mf && mf.PartType == PartType.Elbow && mf.ConnectorManager.Connectors.Size == 2).SelectMany(fi => ConvertElbow2UpwComponent(fi, upwMedium)));
+            upwComponents.AddRange(familyInstances.Where(fi => fi.MEPModel is MechanicalFitting mf && mf.PartType == PartType.Elbow && mf.ConnectorManager.Connectors.Size == 2).SelectMany(fi => ConvertElbow2UpwComponent(fi, upwMedium)));
             // Elbows with three connectors are split like tees, into one segment per connector
             // towards the centre.
-            upwComponents.AddRange(i.Where(fi => fi.MEPModel is MechanicalFitting mf && mf.PartType == PartType.Elbow && mf.ConnectorManager.Connectors.Size == 3).SelectMany(fi => ConvertTee2UpwComponent(fi, upwMedium)));
-            upwComponents.AddRange(i.Where(fi => fi.MEPModel is MechanicalFitting mf && mf.PartType == PartType.Tee && mf.ConnectorManager.Connectors.Size == 3).SelectMany(fi => ConvertTee2UpwComponent(fi, upwMedium)));
+            upwComponents.AddRange(familyInstances.Where(fi => fi.MEPModel is MechanicalFitting mf && mf.PartType == PartType.Elbow && mf.ConnectorManager.Connectors.Size == 3).SelectMany(fi => ConvertTee2UpwComponent(fi, upwMedium)));
+            upwComponents.AddRange(familyInstances.Where(fi => fi.MEPModel is MechanicalFitting mf && mf.PartType == PartType.Tee && mf.ConnectorManager.Connectors.Size == 3).SelectMany(fi => ConvertTee2UpwComponent(fi, upwMedium)));
             // Tees with fewer than three connectors are exported as a single straight segment
             // between their first two connectors. This needs at least two connectors, or the array
             // index throws.
-            upwComponents.AddRange(i.Where(fi => fi.MEPModel is MechanicalFitting mf && mf.PartType == PartType.Tee && fi.MEPModel.ConnectorManager.Connectors.OfType<Connector>().Count() < 3).Select(f => ConvertFamilyAsPipe2UpwComponent(f, upwMedium)));
+            upwComponents.AddRange(familyInstances.Where(fi => fi.MEPModel is MechanicalFitting mf && mf.PartType == PartType.Tee && fi.MEPModel.ConnectorManager.Connectors.OfType<Connector>().Count() < 3).Select(f => ConvertFamilyAsPipe2UpwComponent(f, upwMedium)));
             // Crosses, and multi-port fittings with exactly four connectors, are split into one
             // segment per connector towards the centre.
-            upwComponents.AddRange(i.Where(fi => fi.MEPModel is MechanicalFitting mf && (mf.PartType == PartType.Cross || (mf.PartType == PartType.MultiPort && mf.ConnectorManager.Connectors.Size == 4))).SelectMany(fi => ConvertCross2UpwComponent(fi, upwMedium)));
+            upwComponents.AddRange(familyInstances.Where(fi => fi.MEPModel is MechanicalFitting mf && (mf.PartType == PartType.Cross || (mf.PartType == PartType.MultiPort && mf.ConnectorManager.Connectors.Size == 4))).SelectMany(fi => ConvertCross2UpwComponent(fi, upwMedium)));
             return upwComponents.ToArray();
         }
 
@@ -93,26 +93,23 @@ namespace CallHydraConnect.UpwConverter.Implementation
         private UpwComponent[] ConvertFlexPipe2UpwComponent(FlexPipe flexPipe, UpwMedium upwMedium)
         {
             var cons = flexPipe.ConnectorManager.Connectors.OfType<Connector>().ToArray();
-            var incr = 2;
+            var connectionNumber = 2;
             // The chain starts at the second connector and ends at the first, so segments run from
             // cons[1] through the interior points to cons[0]. Connection names count up from "1"
             // in that order.
-            var conn = new UpwConnection("1", cons[1].GetUpwPosition());
-            List<UpwConnection> upwConnections = new List<UpwConnection>() { conn };
+            List<UpwConnection> upwConnections = new List<UpwConnection>() { new UpwConnection("1", cons[1].GetUpwPosition()) };
             // Only the interior points of the flex pipe are taken (first and last skipped),
             // because its two ends come from the connectors instead. With 4 points this adds 2
             // intermediate connections, numbered 2 and 3, and the end connection becomes 4.
             foreach (var fePoint in flexPipe.Points.Skip(1).Take(flexPipe.Points.Count - 2))
             {
-                var sPT = new UpwConnection(incr.ToString(), fePoint.ToUpwPosition());
-                upwConnections.Add(sPT);
-                incr += 1;
+                upwConnections.Add(new UpwConnection(connectionNumber.ToString(), fePoint.ToUpwPosition()));
+                connectionNumber += 1;
             }
-            var ePT = new UpwConnection(incr.ToString(), cons[0].GetUpwPosition());
-            upwConnections.Add(ePT);
+            upwConnections.Add(new UpwConnection(connectionNumber.ToString(), cons[0].GetUpwPosition()));
             UpwConnection start = null;
             List<UpwComponent> upwComponents = new List<UpwComponent>();
-            var tmpIncr = 1;
+            var segmentNumber = 1;
             // Each consecutive pair of connections becomes one segment, so n connections give n -
             // 1 segments, suffixed *1 to *(n - 1). With 4 connections that is 3 segments. The
             // first pass only records the start.
@@ -123,10 +120,9 @@ namespace CallHydraConnect.UpwConverter.Implementation
                     start = upwc;
                     continue;
                 }
-                UpwComponent upwComponent = new UpwComponent($"{flexPipe.Id}*{tmpIncr}", "PipeSegment", upwMedium, new[] { start, upwc });
-                upwComponents.Add(upwComponent);
+                upwComponents.Add(new UpwComponent($"{flexPipe.Id}*{segmentNumber}", "PipeSegment", upwMedium, new[] { start, upwc }));
                 start = upwc;
-                tmpIncr += 1;
+                segmentNumber += 1;
             }
             return upwComponents.ToArray();
         }
