@@ -220,7 +220,7 @@ namespace CalHydraConnect
                     WaitUntilCalHydraIsRunning(application);
                     // make the local variable visible only after CalHydra is fully loaded
                     _calHydraApplication = application;
-                    var proxy = (CalHydraRpcProxy)(ICalHydraApplication)application;
+                    var proxy = (CalHydraRpcProxy)application;
                     proxy.CalculationStateChanged += Application_CalculationStateChanged;
                     proxy.MessageCollectionChanged += Application_MessageCollectionChanged;
                 }
