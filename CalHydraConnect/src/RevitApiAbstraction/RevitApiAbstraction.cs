@@ -30,10 +30,10 @@ namespace CalHydraConnect.RevitApiAbstraction
         
         public static IEnumerable<FamilySymbol> GetFamilySymbols(this Family family)
         {
-            var viewTemplateIDs = family.GetFamilySymbolIds();
+            var familySymbolIds = family.GetFamilySymbolIds();
             // Ids that do not resolve to a FamilySymbol are filtered out instead of producing null
             // entries.
-            return viewTemplateIDs.Select(f => ((Element)family).Document.GetElement(f))
+            return familySymbolIds.Select(f => family.Document.GetElement(f))
                 .OfType<FamilySymbol>();
         }
 
