@@ -28,10 +28,9 @@ public class ShowIdCommand : IExternalCommand
         if (document.Document.GetElement(elementId) == null) return Result.Failed;
         // The selection is cleared to an invalid id first, then set to the requested element.
         document.Selection.SetElementIds(new[] { ElementId.InvalidElementId });
-        var ids2 = new[] { elementId };
         document.Selection.SetElementIds(new[] { elementId });
         // ShowElements zooms the active view to the element just selected.
-        document.ShowElements(ids2);
+        document.ShowElements(new[] { elementId });
         return Result.Succeeded;
     }
 

@@ -14,10 +14,9 @@ namespace CalHydraConnect.Commands
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            var s = IdTextBox.Text;
             // Text that is not a whole number in int range is stored as 0, which the caller treats
             // as cancelled.
-            Id = int.TryParse(s, out var id) ? id : 0;
+            Id = int.TryParse(IdTextBox.Text, out var id) ? id : 0;
             // Id stays 0 if the window is closed without pressing OK.
             Close();
         }
