@@ -16,7 +16,6 @@ using CalHydraConnect.Views.Messages;
 using Dendrit.Labeling.Data.Persistence;
 using Dendrit.pdod.Export.Services;
 using Dendrit.Utils.Common;
-using RevitApplication = Autodesk.Revit.UI.UIApplication;
 using Telerik.Licensing;
 
 namespace CalHydraConnect
@@ -141,11 +140,11 @@ namespace CalHydraConnect
             // Family documents get no client; only projects are linked to the calculation tool.
             if (doc != null && doc.IsFamilyDocument == false)
             {
-                var ffs = CalHydraClient.DocumentFilenameServices;
+                var filenameServices = CalHydraClient.DocumentFilenameServices;
                 // If no filename service is available, no client is created for this document.
-                if (ffs != null)
+                if (filenameServices != null)
                 {
-                    var revitProjectFileName = ffs.GetLocalRevitFullFileName(doc);
+                    var revitProjectFileName = filenameServices.GetLocalRevitFullFileName(doc);
                     CalHydraClient.CreateCalHydraClient(doc, revitProjectFileName);
                 }
             }
@@ -213,7 +212,7 @@ namespace CalHydraConnect
 
             // The sender of Idling is the UI application; it is only reachable here, not in
             // OnStartup.
-            var uiApplication = sender as RevitApplication;
+            var uiApplication = sender as UIApplication;
             ShowMessagesToolViewCommand.MessagesToolView.SetUiApplication(uiApplication);
         }
     }
