@@ -50,7 +50,7 @@ namespace CalHydraConnect
         {
             // Copies every *.paramMapping file from "ParameterTemplates" next to the assembly into
             // the project folder.
-            var templateDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "ParameterTemplates");
+            var templateDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ParameterMappingsFolder);
             foreach (var sourceFile in Directory.EnumerateFiles(templateDirectory, "*.paramMapping"))
             {
                 var fileName = Path.GetFileName(sourceFile);
