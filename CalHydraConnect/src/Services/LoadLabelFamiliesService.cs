@@ -34,7 +34,7 @@ namespace CalHydraConnect.Services
             return Path.Combine(assemblyDirectory, "LabelingFamilies");
         }
 
-        private static void LoadFamily(Document document, string tempFileName)
+        private static void LoadFamily(Document document, string familyFileName)
         {
             using (var trans = new Transaction(document, "Add Labeling Family"))
             {
@@ -43,7 +43,7 @@ namespace CalHydraConnect.Services
                 Family family;
                 // The override option decides what happens when a family of the same name already
                 // exists in the document.
-                document.LoadFamily(tempFileName, new FamilyOverrideOption(), out family);
+                document.LoadFamily(familyFileName, new FamilyOverrideOption(), out family);
                 trans.Commit();
             }
         }

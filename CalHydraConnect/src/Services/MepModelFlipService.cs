@@ -149,10 +149,10 @@ namespace CalHydraConnect.Services
         /// Only connectors that are connected get an entry, so the count of two in TryFlipElement
         /// counts connected ends, not all ends.
         /// </summary>
-        private static List<ConnectorInfo> CreateConnectorInfos(ConnectorSet connectorSet1)
+        private static List<ConnectorInfo> CreateConnectorInfos(ConnectorSet connectorSet)
         {
             List<ConnectorInfo> connectorInfos = [];
-            foreach (var item in connectorSet1)
+            foreach (var item in connectorSet)
             {
                 if (item is Connector connector && connector.IsPhysicalConnector())
                 {
